@@ -1,0 +1,15 @@
+using System;
+using System.Windows.Forms;
+
+namespace ThrottleConfig
+{
+    internal static class Program
+    {
+        [MTAThread]
+        private static void Main()
+        {
+            // Blocks here until the ThrottleConfig window closes, then the process exits.
+            Application.Run(new ThrottleConfig());
+        }
+    }
+}
