@@ -15,7 +15,7 @@ namespace Tests
     static class Harness
     {
         public static readonly string Root = FindRoot();
-        public static readonly string Bin = Path.Combine(Root, "bin", "ThrottleLauncher");
+        public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
 
         static string FindRoot()
         {
@@ -102,6 +102,44 @@ namespace Tests
             Registry.LocalMachine.DeleteSubKeyTree(path, false);
             if (saved != null)
                 using (RegistryKey key = Registry.LocalMachine.CreateSubKey(path)) Restore(key, saved);
+        }
+    }
+}
+
+namespace Tests
+{
+    using System.Windows.Forms;
+
+    /// <summary>Answers the next modal dialog that the code under test shows on this thread, as a
+    /// user would: clicks its button with the given text.</summary>
+    static class Dialogs
+    {
+        public static void Answer(string button)
+        {
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms)
+                {
+                    Button found = Find(form, button);
+                    if (found == null) continue;
+                    timer.Dispose();
+                    found.PerformClick();
+                    return;
+                }
+            };
+            timer.Start();
+        }
+
+        public static Button Find(Control parent, string text)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                if (c is Button && c.Text.Replace("&", "") == text) return (Button)c;
+                Button inner = Find(c, text);
+                if (inner != null) return inner;
+            }
+            return null;
         }
     }
 }

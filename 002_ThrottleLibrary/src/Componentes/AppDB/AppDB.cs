@@ -318,7 +318,7 @@ namespace ThrottleLibrary.Componentes.AppDB
 
         public bool ImportFromSM()
         {
-            String folderName = System.Environment.GetFolderPath(System.Environment.SpecialFolder.StartMenu);
+            String folderName = PlatformAPIs.getPath(11);
             DirectoryInfo baseDir = new DirectoryInfo(folderName);
             
             // "#" marks the Start menu root, so the root folder contributes no category name.
