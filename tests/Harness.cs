@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Net;
 using System.Net.Sockets;
 using Microsoft.Win32;
@@ -52,6 +54,67 @@ namespace Tests
             int port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
             return port;
+        }
+    }
+
+    /// <summary>The launcher as installed for one test: PROGRAMFILES names the test's launcher
+    /// folder, an empty app catalogue and a Start Menu of its own, the launcher's registry keys
+    /// and the shipped setups and widgets put back afterwards.</summary>
+    class Installation : IDisposable
+    {
+        public readonly string Temp = Path.Combine(Path.GetTempPath(), "throttle" + Guid.NewGuid().ToString("N"));
+        public readonly string StartMenu;
+        readonly List<KeptKey> keys = new List<KeptKey>();
+        readonly Dictionary<string, string> env = new Dictionary<string, string>();
+        readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
+
+        public Installation()
+        {
+            foreach (string key in new[] { @"Software\ThrottleLauncher", @"Software\Microsoft\Today\Items\ThrottleToday" })
+                keys.Add(new KeptKey(key));
+            StartMenu = Path.Combine(Temp, "Start Menu");
+            Directory.CreateDirectory(Path.Combine(StartMenu, "Games"));
+            Directory.CreateDirectory(Path.Combine(Temp, "AppDB"));
+            foreach (string name in new[] { "Notes.lnk", "Games/Mines.lnk" })
+            {
+                File.WriteAllText(Path.Combine(StartMenu, name), "#!/bin/sh\necho \"" + name + " $*\"\n");
+                Process.Start("chmod", "+x \"" + Path.Combine(StartMenu, name) + "\"").WaitForExit();
+            }
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\ThrottleLauncher", "AppDBPath", Path.Combine(Temp, "AppDB"));
+            SetEnv("PROGRAMFILES", Path.GetDirectoryName(Harness.Bin.TrimEnd('/')));
+            SetEnv("STARTMENU", StartMenu);
+            foreach (string folder in new[] { "setups", "Widgets" })
+                foreach (string file in Directory.GetFiles(Path.Combine(Harness.Bin, folder), "*", SearchOption.AllDirectories))
+                    files[file] = File.ReadAllBytes(file);
+            typeof(ThrottleLibrary.Componentes.AppDB.AppDB).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        public void SetEnv(string name, string value)
+        {
+            if (!env.ContainsKey(name)) env[name] = Environment.GetEnvironmentVariable(name);
+            Environment.SetEnvironmentVariable(name, value);
+        }
+
+        public void Dispose()
+        {
+            foreach (System.Windows.Forms.Form form in new List<System.Windows.Forms.Form>(System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>()))
+                form.Dispose();
+            typeof(ThrottleLibrary.Componentes.AppDB.AppDB).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            foreach (KeyValuePair<string, string> pair in env) Environment.SetEnvironmentVariable(pair.Key, pair.Value);
+            foreach (KeptKey key in keys) key.Dispose();
+            foreach (string folder in new[] { "setups", "Widgets" })
+            {
+                foreach (string dir in Directory.GetDirectories(Path.Combine(Harness.Bin, folder)))
+                    if (!files.Keys.Any(f => f.StartsWith(dir + "/"))) Directory.Delete(dir, true);
+                foreach (string file in Directory.GetFiles(Path.Combine(Harness.Bin, folder), "*", SearchOption.AllDirectories))
+                    if (!files.ContainsKey(file)) File.Delete(file);
+            }
+            foreach (KeyValuePair<string, byte[]> file in files)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file.Key));
+                File.WriteAllBytes(file.Key, file.Value);
+            }
+            Directory.Delete(Temp, true);
         }
     }
 
@@ -108,27 +171,40 @@ namespace Tests
 
 namespace Tests
 {
+    using System.Reflection;
     using System.Windows.Forms;
 
-    /// <summary>Answers the next modal dialog that the code under test shows on this thread, as a
-    /// user would: clicks its button with the given text.</summary>
+    /// <summary>Acts on the next dialog that the code under test shows on this thread, as a user
+    /// would, from a timer of this thread's message loop.</summary>
     static class Dialogs
     {
-        public static void Answer(string button)
+        public static void When(Func<Form, bool> match, Action<Form> act)
         {
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += delegate
             {
-                foreach (Form form in Application.OpenForms)
+                List<Form> open = new List<Form>();
+                foreach (Form form in Application.OpenForms) open.Add(form);
+                open.Reverse();
+                foreach (Form form in open)
                 {
-                    Button found = Find(form, button);
-                    if (found == null) continue;
+                    if (!form.Visible || !match(form)) continue;
                     timer.Dispose();
-                    found.PerformClick();
+                    act(form);
                     return;
                 }
             };
             timer.Start();
+        }
+
+        /// <summary>Clicks the button with this text on the next message box; its text goes to read.</summary>
+        public static void Answer(string button, Action<string> read = null)
+        {
+            When(form => form.GetType().Name == "MessageBoxForm", form =>
+            {
+                if (read != null) read(Get<string>(form, "msgbox_text"));
+                Find(form, button).PerformClick();
+            });
         }
 
         public static Button Find(Control parent, string text)
@@ -140,6 +216,37 @@ namespace Tests
                 if (inner != null) return inner;
             }
             return null;
+        }
+
+        /// <summary>A private field of a form, as the form itself reaches it.</summary>
+        public static T Get<T>(object owner, string field)
+        {
+            return (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
+        }
+
+        /// <summary>A tap on a control, as its Click handlers see it.</summary>
+        public static void Tap(Control control)
+        {
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+        }
+
+        /// <summary>A press and release of the pointer at x, y of a control.</summary>
+        public static void Touch(Control control, int x, int y)
+        {
+            MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
+            foreach (string handler in new[] { "OnMouseDown", "OnMouseUp" })
+                control.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
+        }
+
+        /// <summary>Lets the message loop run for a while.</summary>
+        public static void Pump(int ms)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            while (DateTime.Now < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
         }
     }
 }

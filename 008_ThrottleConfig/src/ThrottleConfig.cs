@@ -97,7 +97,7 @@ namespace ThrottleConfig
 		public ThrottleConfig()
 		{
             // Dump debug messages to a file.
-            string directory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+            string directory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             ThrottleLibrary.Util.TextWriterTraceListener DumpListener = new ThrottleLibrary.Util.TextWriterTraceListener(directory + "\\throttleconfig.txt");
             System.Diagnostics.Debug.Listeners.Add(DumpListener);
 
@@ -1439,7 +1439,7 @@ namespace ThrottleConfig
 			mainpreview.Image=new Bitmap(1,1);
 			try
 			{
-				mainpreview.Image=new Bitmap(getMainSelectedFullPath()+"\\preview.jpg");
+				mainpreview.Image=new Bitmap(new MemoryStream(File.ReadAllBytes(getMainSelectedFullPath()+"\\preview.jpg")));
 				mainpreview.SizeMode=PictureBoxSizeMode.StretchImage;
 			}
 			catch (Exception ex)
@@ -1477,7 +1477,7 @@ namespace ThrottleConfig
 			todaypreview.Image=new Bitmap(1,1);
 			try
 			{
-				todaypreview.Image=new Bitmap(getTodaySelectedFullPath()+"\\preview.jpg");
+				todaypreview.Image=new Bitmap(new MemoryStream(File.ReadAllBytes(getTodaySelectedFullPath()+"\\preview.jpg")));
 				todaypreview.SizeMode=PictureBoxSizeMode.StretchImage;
 			}
 			catch (Exception ex)

@@ -139,9 +139,9 @@ namespace ThrottleLibrary.Conf
             {
             }
 
-            public override System.Drawing.Font Font { get { return Parent.Font; } set { Parent.Font = value;}}
+            public override System.Drawing.Font Font { get { return Parent == null ? base.Font : Parent.Font; } set { Parent.Font = value;}}
             
-            public override System.Drawing.Color ForeColor { get { return Parent.ForeColor; } set { Parent.ForeColor = value;}}
+            public override System.Drawing.Color ForeColor { get { return Parent == null ? base.ForeColor : Parent.ForeColor; } set { Parent.ForeColor = value;}}
 
             public List<Item> Items = new List<Item>();
             public int _ListStart = 0;
@@ -358,7 +358,7 @@ namespace ThrottleLibrary.Conf
         {
             get
             {
-                String ret = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase); 
+                String ret = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 ret += "\\Widgets\\";
                 return ret;
             }
@@ -404,7 +404,7 @@ namespace ThrottleLibrary.Conf
                 Image image = null;
                 if ( File.Exists(imagemPath))
                 {
-                    image = new Bitmap(imagemPath);
+                    image = new Bitmap(new MemoryStream(File.ReadAllBytes(imagemPath)));
                 }
                 string myStr1 = new FileInfo(file).Name;
                 Lista.Item item = new Lista.Item(myStr1, image);
@@ -579,10 +579,10 @@ namespace ThrottleLibrary.Conf
                     Directory.CreateDirectory(WidgetsPath + "\\Contact-" + nome);
                     // Two crops are made: 100x120 for the icon and 20x30 for the row preview.
                     img = GetThumbNail(contact, 100, 120);
-                    img.Save(WidgetsPath + "\\Contact-" + nome + "\\img.png", System.Drawing.Imaging.ImageFormat.Png);
+                    using (Stream s = File.Create(WidgetsPath + "\\Contact-" + nome + "\\img.png")) img.Save(s, System.Drawing.Imaging.ImageFormat.Png);
                     img.Dispose();
                     img = GetThumbNail(contact, 20, 30);
-                    img.Save(WidgetsPath + "\\Contact-" + nome + "\\preview.jpg", System.Drawing.Imaging.ImageFormat.Png);
+                    using (Stream s = File.Create(WidgetsPath + "\\Contact-" + nome + "\\preview.jpg")) img.Save(s, System.Drawing.Imaging.ImageFormat.Png);
                     img.Dispose();
                     XmlDocument doc = new XmlDocument();
                     XmlNode decl = doc.CreateXmlDeclaration("1.0", "utf-8", null);

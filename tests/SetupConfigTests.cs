@@ -1,0 +1,203 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using Controls;
+using ThrottleLibrary;
+using ThrottleLibrary.Conf;
+using Xunit;
+using static Tests.Dialogs;
+
+namespace Tests
+{
+    /// <summary>SetupConfig and WidgetManager, opened as ThrottleConfig opens them.</summary>
+    public class SetupConfigTests : IDisposable
+    {
+        readonly Installation installation = new Installation();
+        readonly string widgets = Path.Combine(Harness.Bin, "Widgets");
+
+        public void Dispose()
+        {
+            installation.Dispose();
+        }
+
+        /// <summary>ThrottleConfig's Standalone tab, Default chosen, Config pressed.</summary>
+        static SetupConfig OpenDefault()
+        {
+            var config = new global::ThrottleConfig.ThrottleConfig();
+            config.Show();
+            Pump(200);
+            Get<TabControl>(config, "tabControl1").SelectedIndex = 1;
+            TLCatComboBox setups = Get<TLCatComboBox>(config, "MainSetup");
+            Tap(setups);
+            setups.Tree.SelectedNode = setups.Tree.Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == "Default");
+            Get<Button>(config, "ConfigMain").PerformClick();
+            Pump(200);
+            return Application.OpenForms.OfType<SetupConfig>().Last();
+        }
+
+        static Dictionary<string, TLTextBox> Fields(SetupConfig form)
+        {
+            return Get<List<TLTextBox>>(form, "fields").ToDictionary(f => f.Name);
+        }
+
+        [Fact]
+        public void FieldsHoldTheValuesAndSaveWritesThemForTheNextOpening()
+        {
+            SetupConfig form = OpenDefault();
+            var fields = Fields(form);
+            Assert.Equal(new[] { "title", "showclock", "size", "columns", "category", "wallpaper", "widgets" }, fields.Keys);
+            Assert.IsType<TLCheckBox>(fields["showclock"]);
+            Assert.IsType<TLNumber>(fields["size"]);
+            Assert.IsType<TLListBox>(fields["columns"]);
+            Assert.IsType<TLComboBox>(fields["category"]);
+            Assert.IsType<TLPath>(fields["widgets"]);
+            Assert.Equal("My home", fields["title"].Text);
+            Assert.Equal("all", fields["category"].Text);
+            Assert.Equal("Hello", fields["widgets"].Text);
+
+            fields["title"].Text = "Start";
+            Get<MenuItem>(form, "menuItem1").PerformClick();
+            XmlDocument vars = new XmlDocument();
+            vars.Load(Path.Combine(Harness.Bin, "setups", "Default", "vars.xml"));
+            Assert.Equal("Start", ((XmlElement)vars.SelectSingleNode("/vars/var[@name='title']")).GetAttribute("value"));
+
+            form = new SetupConfig(Path.Combine(Harness.Bin, "setups", "Default"));
+            Assert.Equal("Start", Fields(form)["title"].Text);
+        }
+
+        [Fact]
+        public void MalformedConfigIsReportedWithItsLineNumber()
+        {
+            string broken = Path.Combine(Harness.Bin, "setups", "Broken");
+            Directory.CreateDirectory(broken);
+            File.WriteAllText(Path.Combine(broken, "config.xml"), "<throttle>\n<configuration>\n<var name='a'\n</throttle>");
+            var config = new global::ThrottleConfig.ThrottleConfig();
+            config.Show();
+            Pump(200);
+            TLCatComboBox setups = Get<TLCatComboBox>(config, "TodaySetup");
+            Tap(setups);
+            setups.Tree.SelectedNode = setups.Tree.Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == "Broken");
+            string message = null;
+            Answer("OK", text => message = text);
+            Get<Button>(config, "button1").PerformClick();
+            Assert.Contains("Line number: 4", message);
+        }
+
+        static IList Rows(WidgetManager manager)
+        {
+            return Get<IList>(Get<Control>(manager, "lista"), "Items");
+        }
+
+        static object Row(WidgetManager manager, string name)
+        {
+            return Rows(manager).Cast<object>().First(r => Get<string>(r, "text") == name);
+        }
+
+        /// <summary>A tap on a row of the list at x (negative: from the right edge).</summary>
+        static void TapRow(WidgetManager manager, string name, int x)
+        {
+            Control list = Get<Control>(manager, "lista");
+            object row = Row(manager, name);
+            int top = Get<int>(row, "Top") - Get<int>(list, "_ListStart");
+            int height = (int)row.GetType().GetProperty("Height").GetValue(row);
+            Touch(list, x < 0 ? list.Width + x : x, top + height / 2);
+        }
+
+        /// <summary>Opens the widgets field's manager from SetupConfig, runs act in it and closes it.</summary>
+        static string InManager(SetupConfig form, Action<WidgetManager> act)
+        {
+            TLPath field = (TLPath)Fields(form)["widgets"];
+            When(f => f is WidgetManager, f =>
+            {
+                Pump(200);
+                act((WidgetManager)f);
+                f.Close();
+            });
+            Touch(field, field.Width - 2, 5);
+            return field.Text;
+        }
+
+        [Fact]
+        public void WidgetManagerTicksConfiguresAndDeletesWidgets()
+        {
+            Directory.CreateDirectory(Path.Combine(widgets, "Clock"));
+            SetupConfig form = OpenDefault();
+            Form settings = null;
+            string value = InManager(form, manager =>
+            {
+                Assert.True(Get<bool>(Row(manager, "Hello"), "Selected"));
+                Assert.False(Get<bool>(Row(manager, "Clock"), "Selected"));
+                TapRow(manager, "Clock", 4);
+                When(f => f is SetupConfig && f != form, f => { settings = f; f.Close(); });
+                TapRow(manager, "Hello", -WidgetManager.delete.Width - WidgetManager.settings.Width / 2);
+                Answer("Yes");
+                TapRow(manager, "Clock", -WidgetManager.delete.Width / 2);
+            });
+            Assert.NotNull(settings);
+            Assert.Equal("Greeting", Get<List<TLTextBox>>(settings, "fields")[0].Label);
+            Assert.False(Directory.Exists(Path.Combine(widgets, "Clock")));
+            Assert.Equal("Hello", value);
+        }
+
+        [Fact]
+        public void NewDirectAccessWritesAWidgetForTheChosenApp()
+        {
+            SetupConfig form = OpenDefault();
+            InManager(form, manager =>
+            {
+                When(f => f is AppChooser, f =>
+                {
+                    TreeView apps = Get<TreeView>(f, "Apps");
+                    apps.SelectedNode = apps.Nodes.Cast<TreeNode>().First(n => n.Text == "Notes");
+                    f.Close();
+                });
+                Get<MenuItem>(manager, "menuItem3").PerformClick();
+                Assert.NotNull(Row(manager, "Notes"));
+            });
+            XmlDocument widget = new XmlDocument();
+            widget.Load(Path.Combine(widgets, "Notes", "widget.xml"));
+            XmlElement icon = (XmlElement)widget.SelectSingleNode("/panel[@name='WidgetNotes']/icon");
+            Assert.Equal(Path.Combine(installation.StartMenu, "Notes.lnk"), icon.GetAttribute("exec"));
+            Assert.Equal("WidgetNotes:Set(MoveLock,true)", ((XmlElement)icon.SelectSingleNode("event[@type='MouseDown']/action")).GetAttribute("parameters"));
+        }
+
+        /// <summary>Picks a contact, then one of its numbers, in the contact chooser.</summary>
+        static void ChooseContact(string contact, string number)
+        {
+            When(f => f.GetType().Name == "ChooseContactDialog" || f.Controls.OfType<ListBox>().Any(), f =>
+            {
+                ListBox list = f.Controls.OfType<ListBox>().First();
+                list.SelectedItem = list.Items.Cast<object>().First(i => i.ToString().Contains(contact));
+                Find(f, "OK").PerformClick();
+                if (number != null) ChooseContact(number, null);
+            });
+        }
+
+        [Fact]
+        public void NewContactWidgetWritesItsPictureAndRefusesAContactWithout()
+        {
+            SetupConfig form = OpenDefault();
+            string refusal = null;
+            InManager(form, manager =>
+            {
+                ChooseContact("Ana", "555-0102");
+                Get<MenuItem>(manager, "menuItem4").PerformClick();
+                ChooseContact("Carla", "555");
+                Answer("OK", text => refusal = text);
+                Get<MenuItem>(manager, "menuItem4").PerformClick();
+            });
+            string folder = Path.Combine(widgets, "Contact-Ana Garcia-555-0102");
+            Assert.True(File.Exists(Path.Combine(folder, "img.png")));
+            Assert.True(File.Exists(Path.Combine(folder, "preview.jpg")));
+            XmlDocument widget = new XmlDocument();
+            widget.Load(Path.Combine(folder, "widget.xml"));
+            Assert.Equal("555-0102", ((XmlElement)widget.SelectSingleNode("//event[@type='Click']/action")).GetAttribute("parameters"));
+            Assert.Equal("Contact picture is mandatory to create a widget...", refusal);
+            Assert.Empty(Directory.GetDirectories(widgets, "Contact-Carla*"));
+        }
+    }
+}
