@@ -76,10 +76,12 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(StartMenu, "Games"));
             Directory.CreateDirectory(Path.Combine(Temp, "AppDB"));
             foreach (string name in new[] { "Notes.lnk", "Games/Mines.lnk" })
-            {
-                File.WriteAllText(Path.Combine(StartMenu, name), "#!/bin/sh\necho \"" + name + " $*\"\n");
-                Process.Start("chmod", "+x \"" + Path.Combine(StartMenu, name) + "\"").WaitForExit();
-            }
+                Script(Path.Combine(StartMenu, name), Path.GetFileNameWithoutExtension(name));
+            // The device programs the setups start, on PATH: each notes that it ran.
+            Directory.CreateDirectory(Path.Combine(Temp, "bin"));
+            foreach (string name in new[] { "poutlook", "tmail" })
+                Script(Path.Combine(Temp, "bin", name), name);
+            SetEnv("PATH", Path.Combine(Temp, "bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\ThrottleLauncher", "AppDBPath", Path.Combine(Temp, "AppDB"));
             SetEnv("PROGRAMFILES", Path.GetDirectoryName(Harness.Bin.TrimEnd('/')));
             SetEnv("STARTMENU", StartMenu);
@@ -87,6 +89,22 @@ namespace Tests
                 foreach (string file in Directory.GetFiles(Path.Combine(Harness.Bin, folder), "*", SearchOption.AllDirectories))
                     files[file] = File.ReadAllBytes(file);
             typeof(ThrottleLibrary.Componentes.AppDB.AppDB).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        /// <summary>A program that writes its name and arguments to ran.txt.</summary>
+        void Script(string path, string name)
+        {
+            File.WriteAllText(path, "#!/bin/sh\necho \"" + name + " $*\" >> \"" + Path.Combine(Temp, "ran.txt") + "\"\n");
+            Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
+        }
+
+        /// <summary>What the programs started so far wrote, waiting a little for them.</summary>
+        public string Ran()
+        {
+            string file = Path.Combine(Temp, "ran.txt");
+            for (int i = 0; i < 30 && !File.Exists(file); i++) Dialogs.Pump(100);
+            Dialogs.Pump(200);
+            return File.Exists(file) ? File.ReadAllText(file) : "";
         }
 
         public void SetEnv(string name, string value)
@@ -98,7 +116,10 @@ namespace Tests
         public void Dispose()
         {
             foreach (System.Windows.Forms.Form form in new List<System.Windows.Forms.Form>(System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>()))
+            {
+                form.Close();
                 form.Dispose();
+            }
             typeof(ThrottleLibrary.Componentes.AppDB.AppDB).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             foreach (KeyValuePair<string, string> pair in env) Environment.SetEnvironmentVariable(pair.Key, pair.Value);
             foreach (KeptKey key in keys) key.Dispose();
@@ -115,6 +136,32 @@ namespace Tests
                 File.WriteAllBytes(file.Key, file.Value);
             }
             Directory.Delete(Temp, true);
+        }
+    }
+
+    /// <summary>What native code (the device stand-in) prints while act runs.</summary>
+    static class NativeOutput
+    {
+        [System.Runtime.InteropServices.DllImport("libc")]
+        static extern int dup(int fd);
+        [System.Runtime.InteropServices.DllImport("libc")]
+        static extern int dup2(int fd, int fd2);
+        [System.Runtime.InteropServices.DllImport("libc")]
+        static extern int close(int fd);
+
+        public static string Capture(Action act)
+        {
+            string file = Path.GetTempFileName();
+            using (FileStream fs = File.OpenWrite(file))
+            {
+                int saved = dup(1);
+                dup2((int)fs.SafeFileHandle.DangerousGetHandle(), 1);
+                try { act(); }
+                finally { dup2(saved, 1); close(saved); }
+            }
+            string text = File.ReadAllText(file);
+            File.Delete(file);
+            return text;
         }
     }
 
@@ -233,9 +280,20 @@ namespace Tests
         /// <summary>A press and release of the pointer at x, y of a control.</summary>
         public static void Touch(Control control, int x, int y)
         {
+            Mouse(control, "OnMouseDown", x, y);
+            Mouse(control, "OnMouseUp", x, y);
+        }
+
+        public static void Mouse(Control control, string handler, int x, int y)
+        {
             MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
-            foreach (string handler in new[] { "OnMouseDown", "OnMouseUp" })
-                control.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
+            control.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
+        }
+
+        public static void Key(Control control, Keys key)
+        {
+            foreach (string handler in new[] { "OnKeyDown", "OnKeyUp" })
+                control.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyEventArgs(key) });
         }
 
         /// <summary>Lets the message loop run for a while.</summary>

@@ -49,14 +49,14 @@ namespace Tests
         {
             SetupConfig form = OpenDefault();
             var fields = Fields(form);
-            Assert.Equal(new[] { "title", "showclock", "size", "columns", "category", "wallpaper", "widgets" }, fields.Keys);
+            Assert.Equal(new[] { "title", "showclock", "size", "columns", "category", "wallpaper", "widgets", "phone" }, fields.Keys);
             Assert.IsType<TLCheckBox>(fields["showclock"]);
             Assert.IsType<TLNumber>(fields["size"]);
             Assert.IsType<TLListBox>(fields["columns"]);
             Assert.IsType<TLComboBox>(fields["category"]);
             Assert.IsType<TLPath>(fields["widgets"]);
             Assert.Equal("My home", fields["title"].Text);
-            Assert.Equal("all", fields["category"].Text);
+            Assert.Equal("Games", fields["category"].Text);
             Assert.Equal("Hello", fields["widgets"].Text);
 
             fields["title"].Text = "Start";

@@ -17,6 +17,7 @@ namespace ThrottleLibrary
         private MainMenu mainMenu1;
         private System.Windows.Forms.MenuItem menuItem1;
         private System.Windows.Forms.MenuItem menuItem2;
+        private System.Windows.Forms.MenuItem menuItem3;
         private System.ComponentModel.IContainer components = null;
         private string setupFolder;
         private XmlDocument configDoc;
@@ -155,11 +156,13 @@ namespace ThrottleLibrary
             this.mainMenu1 = new System.Windows.Forms.MainMenu();
             this.menuItem1 = new System.Windows.Forms.MenuItem();
             this.menuItem2 = new System.Windows.Forms.MenuItem();
+            this.menuItem3 = new System.Windows.Forms.MenuItem();
             this.SuspendLayout();
             // 
             // mainMenu1
             // 
             this.mainMenu1.MenuItems.Add(this.menuItem1);
+            this.mainMenu1.MenuItems.Add(this.menuItem3);
             this.mainMenu1.MenuItems.Add(this.menuItem2);
             // 
             // menuItem1
@@ -171,6 +174,11 @@ namespace ThrottleLibrary
             // 
             this.menuItem2.Text = "Cancel";
             this.menuItem2.Click += menuItem2_Click;
+            // 
+            // menuItem3
+            // 
+            this.menuItem3.Text = "Preview";
+            this.menuItem3.Click += menuItem3_Click;
             // 
             // SetupConfig
             // 
@@ -194,6 +202,14 @@ namespace ThrottleLibrary
         private void menuItem2_Click(object sender, EventArgs e)
         {
             Close();
+        }
+
+        /// <summary>
+        /// Shows the setup with the fields' values, saved or not.
+        /// </summary>
+        private void menuItem3_Click(object sender, EventArgs e)
+        {
+            new MainForm(configDoc, GetVarsDoc()).Show();
         }
 
         private void path_OnMoreClick(object sender, EventArgs e)

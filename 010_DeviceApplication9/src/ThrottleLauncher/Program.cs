@@ -17,7 +17,7 @@ namespace ThrottleLauncher
 		[MTAThread]
         static void Main(string[] args)
 		{
-			string path = Path.GetDirectoryName (System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+			string path = Path.GetDirectoryName (System.Reflection.Assembly.GetExecutingAssembly().Location);
 			// The log file is written next to the executable.
 			ThrottleLibrary.Util.TextWriterTraceListener twt = new ThrottleLibrary.Util.TextWriterTraceListener(path+"\\throttlelauncher.txt");
 			Debug.Listeners.Add(twt);

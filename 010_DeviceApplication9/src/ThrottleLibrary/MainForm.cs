@@ -93,7 +93,7 @@ namespace ThrottleLibrary
 			this.configpath = conf;
 			conf = conf+"\\" + xmlname+ ".xml";
 			InitializeComponent();
-			string path = Path.GetDirectoryName (System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+			string path = Path.GetDirectoryName (System.Reflection.Assembly.GetExecutingAssembly().Location);
 
 			// FileMode.Open throws if the theme XML is missing. Main catches that and shows the
 			// error box.
