@@ -139,6 +139,26 @@ namespace Tests
         }
     }
 
+    /// <summary>The X pointer of the display the tests run on.</summary>
+    static class Pointer
+    {
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")]
+        static extern IntPtr XOpenDisplay(IntPtr name);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")]
+        static extern IntPtr XDefaultRootWindow(IntPtr display);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")]
+        static extern int XWarpPointer(IntPtr display, IntPtr src, IntPtr dest, int srcX, int srcY, uint srcWidth, uint srcHeight, int x, int y);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")]
+        static extern int XCloseDisplay(IntPtr display);
+
+        public static void MoveTo(int x, int y)
+        {
+            IntPtr display = XOpenDisplay(IntPtr.Zero);
+            XWarpPointer(display, IntPtr.Zero, XDefaultRootWindow(display), 0, 0, 0, 0, x, y);
+            XCloseDisplay(display);
+        }
+    }
+
     /// <summary>What native code (the device stand-in) prints while act runs.</summary>
     static class NativeOutput
     {

@@ -284,7 +284,7 @@ namespace ThrottleContact
 		/// </summary>
 		private Texture CreateOverlayTexture(Device device, Image bm)
 		{
-			string codeBase = Assembly.GetExecutingAssembly().GetName().CodeBase;
+			string codeBase = Assembly.GetExecutingAssembly().Location;
 			string folderPath = Path.GetDirectoryName(codeBase);
 			
 			bm.Save(folderPath + "\\MyBack0001.bmp", System.Drawing.Imaging.ImageFormat.Bmp);

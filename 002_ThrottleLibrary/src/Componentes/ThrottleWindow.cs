@@ -150,7 +150,9 @@ namespace ThrottleLibrary.Componentes
 
         private void Repaint()
         {
-            if (!closed) Paint(listener.GetGraphics());
+            if (closed) return;
+            Paint(listener.GetGraphics());
+            foreach (RowPlugin row in pool.Rows) row.Invalidate();
         }
 
         public void Paint(GraphicsWrapper gw)
