@@ -249,6 +249,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AFailingActionOrPlugInIsLeftOutAndTheRestRuns()
+        {
+            File.WriteAllText(Path.Combine(setup, "broken.xml"), @"<throttle><configuration/>
+                <panel name='Main' x='0' y='0' width='240' height='320'>
+                  <icon x='0' y='0' name='Both'><event type='Click'>
+                    <action execute='/no/such/program'/><action execute=':Script' parameters='Label:Set(value,Done)'/>
+                  </event></icon>
+                  <text x='0' y='40' name='Label' value='Waiting'/>
+                  <plugin name='Missing' assembly='NoSuchPlugin.dll' class='No.Such'/>
+                  <plugin name='M2RW' assembly='M2RWDll.dll' class='M2RWDll.M2RWListener'/>
+                </panel></throttle>");
+            MainForm form = Start("broken");
+            Assert.False(Get<PluginsPool>(form, "pluginspool").SendMessage("Missing", new Dictionary<string, string>()));
+            Tap(form, "Both");
+            Assert.Equal("Done", ((XmlElement)Panel(form, "Main").SelectSingleNode("text")).GetAttribute("value"));
+        }
+
+        [Fact]
         public void PreviewShowsTheUnsavedValuesAndClosesAlone()
         {
             SetupConfig setupConfig = new SetupConfig(setup);

@@ -125,22 +125,23 @@ namespace Tests
         public void WidgetManagerTicksConfiguresAndDeletesWidgets()
         {
             Directory.CreateDirectory(Path.Combine(widgets, "Clock"));
+            Directory.CreateDirectory(Path.Combine(widgets, "Old"));
             SetupConfig form = OpenDefault();
             Form settings = null;
             string value = InManager(form, manager =>
             {
                 Assert.True(Get<bool>(Row(manager, "Hello"), "Selected"));
                 Assert.False(Get<bool>(Row(manager, "Clock"), "Selected"));
-                TapRow(manager, "Clock", 4);
+                Answer("Yes");
+                TapRow(manager, "Old", -WidgetManager.delete.Width / 2);
                 When(f => f is SetupConfig && f != form, f => { settings = f; f.Close(); });
                 TapRow(manager, "Hello", -WidgetManager.delete.Width - WidgetManager.settings.Width / 2);
-                Answer("Yes");
-                TapRow(manager, "Clock", -WidgetManager.delete.Width / 2);
+                TapRow(manager, "Clock", 4);
             });
             Assert.NotNull(settings);
             Assert.Equal("Greeting", Get<List<TLTextBox>>(settings, "fields")[0].Label);
-            Assert.False(Directory.Exists(Path.Combine(widgets, "Clock")));
-            Assert.Equal("Hello", value);
+            Assert.False(Directory.Exists(Path.Combine(widgets, "Old")));
+            Assert.Equal(new[] { "Clock", "Hello" }, value.Split(',').OrderBy(n => n));
         }
 
         [Fact]
