@@ -115,11 +115,18 @@ namespace Tests
 
         public void Dispose()
         {
+            Dialogs.Cancel();
             foreach (System.Windows.Forms.Form form in new List<System.Windows.Forms.Form>(System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>()))
             {
+                // A launcher window that Application.Exit disposes without closing keeps its timer.
+                if (form is ThrottleLibrary.MainForm)
+                    Dialogs.Get<System.Windows.Forms.Timer>(form, "timer").Stop();
                 form.Close();
                 form.Dispose();
             }
+            // The launcher's Close ends the message loop (Application.Exit): its quit message goes
+            // here, not to the next test's dialog.
+            Dialogs.Pump(100);
             typeof(ThrottleLibrary.Componentes.AppDB.AppDB).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             foreach (KeyValuePair<string, string> pair in env) Environment.SetEnvironmentVariable(pair.Key, pair.Value);
             foreach (KeptKey key in keys) key.Dispose();
@@ -245,9 +252,12 @@ namespace Tests
     /// would, from a timer of this thread's message loop.</summary>
     static class Dialogs
     {
+        static List<Timer> pending = new List<Timer>();
+
         public static void When(Func<Form, bool> match, Action<Form> act)
         {
             Timer timer = new Timer { Interval = 100 };
+            pending.Add(timer);
             timer.Tick += delegate
             {
                 List<Form> open = new List<Form>();
@@ -257,11 +267,19 @@ namespace Tests
                 {
                     if (!form.Visible || !match(form)) continue;
                     timer.Dispose();
+                    pending.Remove(timer);
                     act(form);
                     return;
                 }
             };
             timer.Start();
+        }
+
+        /// <summary>Drops the waits that no dialog answered, so they act on no later test.</summary>
+        public static void Cancel()
+        {
+            foreach (Timer timer in pending) timer.Dispose();
+            pending.Clear();
         }
 
         /// <summary>Clicks the button with this text on the next message box; its text goes to read.</summary>

@@ -470,6 +470,7 @@ namespace ThrottleLibrary.Componentes
         /// </summary>
         public void UpdateItems()
         {
+            if (closed) return;
             AppDB.AppDB.GetInstance().UpdateChanges();
             bool changed = false;
             foreach (XmlElement item in new List<XmlElement>(texts.Keys))
