@@ -4,8 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Net;
-using System.Net.Sockets;
 using Microsoft.Win32;
 using Xunit;
 
@@ -45,15 +43,6 @@ namespace Tests
                 Assert.True(p.WaitForExit(timeoutMs), exe + " did not end");
                 return output + err.Result;
             }
-        }
-
-        public static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
         }
     }
 

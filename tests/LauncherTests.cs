@@ -36,15 +36,10 @@ namespace Tests
 
         MainForm Start(string theme = "config")
         {
-            MainForm form = new MainForm(RegHelper(), theme);
+            MainForm form = new MainForm(ThrottleLibrary.Util.RegHelper.readKey(Launcher + @"\MainAppSetup").ToString(), theme);
             form.Show();
             Pump(300);
             return form;
-        }
-
-        static string RegHelper()
-        {
-            return ThrottleLibrary.Util.RegHelper.readKey(Launcher + @"\MainAppSetup").ToString();
         }
 
         static ThrottleWindow Window(MainForm form)

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using Microsoft.Win32;
 using Xunit;
 
@@ -17,7 +19,10 @@ namespace Tests
 
         public Weather2RegTests()
         {
-            int port = Harness.FreePort();
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
             feed = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(Harness.Bin, "WeatherStub.exe") + "\" " + port)
                 { UseShellExecute = false, RedirectStandardOutput = true });
             feed.StandardOutput.ReadLine();

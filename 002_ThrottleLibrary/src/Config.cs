@@ -37,13 +37,8 @@ namespace ThrottleLibrary
             if (conf.HasAttribute("backcolor")) skin.backColor = ParseColor(conf.GetAttribute("backcolor"));
             if (conf.HasAttribute("forecolor")) skin.foreColor = ParseColor(conf.GetAttribute("forecolor"));
             string background = Replace(conf.GetAttribute("background"));
-            if (background.Length > 0)
-            {
-                // Read through a stream so device paths with backslashes are mapped.
-                using (FileStream fs = File.OpenRead(background))
-                using (Image image = Image.FromStream(fs))
-                    skin.backgroundImage = new Bitmap(image);
-            }
+            // Read through File so device paths with backslashes are mapped.
+            if (background.Length > 0) skin.backgroundImage = new Bitmap(new MemoryStream(File.ReadAllBytes(background)));
         }
 
         public static void ResetConfig()

@@ -13,12 +13,8 @@ namespace ThrottleLibrary.Util.Images
 
         public ThrottleImage(string path)
         {
-            // Read through a stream so device paths with backslashes are mapped.
-            using (FileStream fs = File.OpenRead(path))
-            using (Image image = Image.FromStream(fs))
-            {
-                bitmap = new Bitmap(image);
-            }
+            // Read through File so device paths with backslashes are mapped.
+            bitmap = new Bitmap(new MemoryStream(File.ReadAllBytes(path)));
         }
 
         public int Width
