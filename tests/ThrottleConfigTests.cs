@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Controls;
 using Microsoft.Win32;
@@ -123,7 +124,14 @@ namespace Tests
             When(f => f.Controls.OfType<Control>().Any(c => c is ComboBox) && Find(f, "Open") != null, f =>
             {
                 f.Controls.OfType<ComboBox>().Last(c => c.GetType() == typeof(ComboBox)).Text = background;
-                Find(f, "Open").PerformClick();
+                // Mono's dialog makes thumbnails of the folder's pictures on a thread that waits on
+                // this one while it holds its lock, and Open stops that thread under the same lock.
+                // Holding the lock (pumping until it is free) lets Open pass it.
+                object creator = Get<object>(f.Controls.Cast<Control>().First(c => c.GetType().Name == "MWFFileView"), "thumbCreator");
+                object gate = creator == null ? new object() : Get<object>(creator, "lockobject");
+                while (!Monitor.TryEnter(gate)) Pump(10);
+                try { Find(f, "Open").PerformClick(); }
+                finally { Monitor.Exit(gate); }
             });
             Get<Button>(config, "button2").PerformClick();
             Assert.Equal(background, Get<TextBox>(config, "bckgrOverride").Text);
