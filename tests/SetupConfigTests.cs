@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -58,6 +59,13 @@ namespace Tests
             Assert.Equal("My home", fields["title"].Text);
             Assert.Equal("Games", fields["category"].Text);
             Assert.Equal("Hello", fields["widgets"].Text);
+            // Every caption is drawn: Mono's Label draws nothing in a row lower than its font's line.
+            foreach (TLTextBox field in fields.Values)
+                using (Bitmap shot = new Bitmap(field.label1.Width, field.label1.Height))
+                {
+                    field.label1.DrawToBitmap(shot, new Rectangle(Point.Empty, shot.Size));
+                    Assert.True(Enumerable.Range(0, shot.Width * shot.Height).Any(i => shot.GetPixel(i % shot.Width, i / shot.Width).GetBrightness() < 0.3), field.Name);
+                }
 
             fields["title"].Text = "Start";
             Get<MenuItem>(form, "menuItem1").PerformClick();

@@ -101,9 +101,9 @@ namespace Controls
         {
             if (noBorderCombo1 == null)
                 base.EnsureHeight();
-            else if (this.Height != textBox1.Height + 5 + noBorderCombo1.Height)
+            else if (this.Height != label1.Bottom + 4 + noBorderCombo1.Height)
             {
-                this.Height = textBox1.Height + 5 + noBorderCombo1.Height;
+                this.Height = label1.Bottom + 4 + noBorderCombo1.Height;
             }
         }
         protected void OnComboChanged(object sender, EventArgs e)

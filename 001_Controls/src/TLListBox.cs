@@ -169,11 +169,11 @@ namespace Controls
 			if(noBorderList1 == null)
 				base.EnsureHeight();
 			else
-				if(Height != textBox1.Height + 5 + noBorderList1.Height)
+				if(Height != label1.Bottom + 4 + noBorderList1.Height)
 			{
-				// Height is the text box height, plus 5 pixels of spacing, plus the list height.
-				// For example, 21 + 5 + 123 = 149.
-				Height = textBox1.Height + 5 + noBorderList1.Height;
+				// Height is the caption row's bottom, plus 4 pixels of spacing, plus the list
+				// height. For example, 22 + 4 + 123 = 149.
+				Height = label1.Bottom + 4 + noBorderList1.Height;
 			}
 		}
 

@@ -191,10 +191,10 @@ namespace Controls
         {
             if (trackBar1 == null)
                 base.EnsureHeight();
-            else if (this.Height != textBox1.Height + 3 + trackBar1.Height)
+            else if (this.Height != label1.Bottom + 2 + trackBar1.Height)
             {
-                    // One text-box row for the caption, 3 pixels, then the slider.
-                    this.Height=textBox1.Height+3+trackBar1.Height;
+                    // The caption row, 2 pixels, then the slider.
+                    this.Height=label1.Bottom+2+trackBar1.Height;
             }
         }
 

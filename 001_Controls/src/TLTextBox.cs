@@ -84,11 +84,14 @@ namespace Controls
 
             label1.Top = 1;
             label1.Left = BORDER;
-            label1.Height = textBox1.Height;
+            // Mono's Label draws no line of text that it cannot show whole: the caption row is one
+            // pixel taller than the caption font's line.
+            label1.Height = label1.Font.Height + 1;
 
             textBox1.Top = label1.Bottom;
-            // Any height assigned here goes through OnResize, and EnsureHeight replaces it with 2
-            // * textBox1.Height + 3. For example, a 21-pixel text box gives 45.
+            // Any height assigned here goes through OnResize, and EnsureHeight replaces it with
+            // label1.Bottom + textBox1.Height + 2. For example, a 21-pixel caption row and a
+            // 21-pixel text box give 45.
             this.Height = 200;
 
         }
@@ -202,13 +205,13 @@ namespace Controls
         {
             try
             {
+                label1.Height = label1.Font.Height + 1;
                 // The height is fixed first so the layout below works from the final size.
                 EnsureHeight();
                 // The one-pixel gap below label1 is where OnPaint draws the divider at
                 // label1.Bottom.
                 textBox1.Top = label1.Bottom + 1;
                 textBox1.Width = this.Width - 2 * BORDER - 1;
-                label1.Height = textBox1.Height;
                 label1.Width = textBox1.Width;
                 textBox1.Left = BORDER;
                 base.OnResize(e);
@@ -225,9 +228,9 @@ namespace Controls
         {
             // Comparing first avoids setting Height when it is already right, because setting it
             // raises OnResize again.
-            if (this.Height != 2*textBox1.Height+3)
+            if (this.Height != label1.Bottom + textBox1.Height + 2)
             {
-                this.Height = 2 * textBox1.Height + 3;
+                this.Height = label1.Bottom + textBox1.Height + 2;
             }
         }
 
