@@ -88,8 +88,12 @@ namespace Tests
             Assert.True(tray.Checked);
             Assert.False(tray.Enabled);
 
+            Tap(hide);
+            Assert.True(tray.Enabled);
             Get<Button>(config, "button4").PerformClick();
             Assert.True(Get<CheckBox>(config, "OutsideScroll").Checked);
+            Assert.True(hide.Checked);
+            Assert.False(tray.Enabled);
             Assert.Equal(322, height.Value);
         }
 

@@ -616,7 +616,7 @@ namespace ThrottleConfig
 			this.dciHide.Size = new System.Drawing.Size(111, 35);
 			this.dciHide.TabIndex = 55;
 			this.dciHide.Text = "hide bottom";
-			this.dciHide.CheckStateChanged += new System.EventHandler(this.dciHide_CheckStateChanged);
+			this.dciHide.CheckedChanged += new System.EventHandler(this.dciHide_CheckStateChanged);
 			// 
 			// label26
 			// 
