@@ -84,9 +84,7 @@ namespace Controls
 
             label1.Top = 1;
             label1.Left = BORDER;
-            // Mono's Label draws no line of text that it cannot show whole: the caption row is one
-            // pixel taller than the caption font's line.
-            label1.Height = label1.Font.Height + 1;
+            label1.Height = textBox1.Height;
 
             textBox1.Top = label1.Bottom;
             // Any height assigned here goes through OnResize, and EnsureHeight replaces it with
@@ -205,6 +203,8 @@ namespace Controls
         {
             try
             {
+                // Mono's Label draws no line of text that it cannot show whole: the caption row is
+                // one pixel taller than the caption font's line.
                 label1.Height = label1.Font.Height + 1;
                 // The height is fixed first so the layout below works from the final size.
                 EnsureHeight();
