@@ -71,6 +71,10 @@ namespace Tests
 
             Get<Button>(config, "Advanced").PerformClick();
             Assert.True(Get<Panel>(config, "AdvancedPanel").Visible);
+            Button full = Get<Button>(config, "button4");
+            Assert.True(height.Bottom <= full.Top);
+            Point trayMiddle = tray.PointToScreen(new Point(tray.Width / 2, tray.Height / 2));
+            Assert.True(config.RectangleToScreen(config.ClientRectangle).Contains(trayMiddle));
             height.Value = 150;
             Assert.Equal("150", text.Text);
             text.Text = "99999";
@@ -90,7 +94,7 @@ namespace Tests
 
             Tap(hide);
             Assert.True(tray.Enabled);
-            Get<Button>(config, "button4").PerformClick();
+            full.PerformClick();
             Assert.True(Get<CheckBox>(config, "OutsideScroll").Checked);
             Assert.True(hide.Checked);
             Assert.False(tray.Enabled);

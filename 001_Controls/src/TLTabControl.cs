@@ -72,6 +72,7 @@ namespace Controls
             set
             {
                 tabs = value;
+                tabs.Alignment = TabAlignment.Bottom;
                 Graphics g = this.CreateGraphics();
                 foreach (TabPage tp in TabPages)
                 {

@@ -598,6 +598,7 @@ namespace ThrottleConfig
 			// 
 			// ValHeight
 			// 
+			this.ValHeight.AutoSize = false;
 			this.ValHeight.LargeChange = 1;
 			this.ValHeight.Location = new System.Drawing.Point(3, 20);
 			this.ValHeight.Maximum = 640;
