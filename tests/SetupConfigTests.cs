@@ -67,6 +67,20 @@ namespace Tests
                     Assert.True(Enumerable.Range(0, shot.Width * shot.Height).Any(i => shot.GetPixel(i % shot.Width, i / shot.Width).GetBrightness() < 0.3), field.Name);
                 }
 
+            // A list given its value before its items keeps it; a number saved with "." reads the
+            // same in a culture with a decimal comma.
+            TLListBox list = new TLListBox();
+            list.Text = "3,4";
+            foreach (string value in new[] { "2", "3", "4" }) list.AddValue(value);
+            Assert.Equal("3,4", list.Text);
+            TLNumber number = new TLNumber { Precission = 10 };
+            number.trackBar1.Maximum = 100;
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { number.Text = "2.5"; }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            Assert.Equal(25, number.trackBar1.Value);
+
             fields["title"].Text = "Start";
             Get<MenuItem>(form, "menuItem1").PerformClick();
             XmlDocument vars = new XmlDocument();

@@ -196,10 +196,12 @@ namespace Controls
 
 		public void AddValue(string value)
 		{
-			// The new item starts checked if the current Text already names it.
-			TreeNode nd = noBorderList1.treeView1.Nodes.Add(value);
+			// The new item starts checked if the current Text already names it. It is checked
+			// before it joins the list, so no AfterCheck rebuilds Text from the items added so far.
+			TreeNode nd = new TreeNode(value);
 			if((","+Text+",").IndexOf(","+value+",")>=0)
 				nd.Checked = true;
+			noBorderList1.treeView1.Nodes.Add(nd);
 		}
 	}
 }

@@ -122,9 +122,10 @@ namespace Controls
                 try
                 {
                     // Text is multiplied by Precission and truncated to an integer, so "2.57" with
-                    // 10 gives 25. Text that does not parse, or a value outside the slider's
-                    // range, leaves the slider unchanged.
-                    int v = (int)(float.Parse(value)* Precission);
+                    // 10 gives 25. It is read with ".", as GetValue writes it, whatever the current
+                    // culture. Text that does not parse, or a value outside the slider's range,
+                    // leaves the slider unchanged.
+                    int v = (int)(float.Parse(value, System.Globalization.CultureInfo.InvariantCulture)* Precission);
                     if (trackBar1.Value != v) trackBar1.Value = v;
                 }
                 catch (Exception ex)
