@@ -244,6 +244,18 @@ namespace Tests
             Assert.Equal(BitConverter.ToString(host, 0, Math.Min(host.Length, 20)).Replace("-", ""), id.Text);
             Tap(id);
             Assert.Equal(id.Text, Clipboard.GetText());
+
+            // The background panel shows its image from the image's origin wherever it sits.
+            using (Bitmap image = new Bitmap(100, 10))
+            using (Bitmap shot = new Bitmap(100, 10))
+            using (Graphics g = Graphics.FromImage(shot))
+            {
+                using (Graphics paint = Graphics.FromImage(image)) paint.FillRectangle(Brushes.Red, 0, 0, 50, 10);
+                TLPanelTransHost panel = new TLPanelTransHost { Left = 50, Width = 100, Height = 10, BackgroundImage = image };
+                typeof(Control).GetMethod("OnPaintBackground", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(panel, new object[] { new PaintEventArgs(g, new Rectangle(0, 0, 100, 10)) });
+                Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(25, 5).ToArgb());
+            }
         }
     }
 }

@@ -24,10 +24,12 @@ namespace Controls
             if (BackgroundImage != null)
             {
                 base.OnPaintBackground(e);
-                // The panel samples the image at its own Bounds offset, scaled the same way as its
-                // children.
-                e.Graphics.DrawImage(BackgroundImage, new Rectangle(0, 0, this.Width, this.Height),new Rectangle((int)(this.Bounds.Left * Escala), (int)(this.Bounds.Top * Escala), (int)(this.Width * Escala), (int)(this.Height*Escala)),GraphicsUnit.Pixel);
+                // The panel owns the image, so it shows it from the image's origin, scaled the same
+                // way as its children.
+                e.Graphics.DrawImage(BackgroundImage, new Rectangle(0, 0, this.Width, this.Height),new Rectangle(0, 0, (int)(this.Width * Escala), (int)(this.Height*Escala)),GraphicsUnit.Pixel);
             }
+            else
+                base.OnPaintBackground(e);
 
         }
         #endregion
