@@ -20,32 +20,32 @@ namespace Controls
 			g.FillEllipse(new SolidBrush(ControlColor),
 				new Rectangle(bounds.X,bounds.Y,2*Rad,2*Rad));
 			g.FillEllipse(new SolidBrush(ControlColor),
-				new Rectangle(bounds.Width-2*Rad-1,bounds.Y,2*Rad,2*Rad));
+				new Rectangle(bounds.Right-2*Rad-1,bounds.Y,2*Rad,2*Rad));
 			g.DrawEllipse(new Pen(BorderColor),
 				new Rectangle(bounds.X,bounds.Y,2*Rad,2*Rad));
 			g.DrawEllipse(new Pen(BorderColor),
-				new Rectangle(bounds.Width-2*Rad-1,bounds.Y,2*Rad,2*Rad));
+				new Rectangle(bounds.Right-2*Rad-1,bounds.Y,2*Rad,2*Rad));
 			g.Clip = new Region(new Rectangle(bounds.X,bounds.Y+bounds.Height-Rad,bounds.Width,Rad));
 			g.FillEllipse(new SolidBrush(ControlColor),
-				new Rectangle(bounds.X,bounds.Height-2*Rad-1,2*Rad,2*Rad));
+				new Rectangle(bounds.X,bounds.Bottom-2*Rad-1,2*Rad,2*Rad));
 			g.FillEllipse(new SolidBrush(ControlColor),
-				new Rectangle(bounds.Width-2*Rad-1,bounds.Height-2*Rad-1,2*Rad,2*Rad));
+				new Rectangle(bounds.Right-2*Rad-1,bounds.Bottom-2*Rad-1,2*Rad,2*Rad));
 			g.DrawEllipse(new Pen(BorderColor),
-				new Rectangle(bounds.X,bounds.Height-2*Rad-1,2*Rad,2*Rad));
+				new Rectangle(bounds.X,bounds.Bottom-2*Rad-1,2*Rad,2*Rad));
 			g.DrawEllipse(new Pen(BorderColor),
-				new Rectangle(bounds.Width-2*Rad-1,bounds.Height-2*Rad-1,2*Rad,2*Rad));
+				new Rectangle(bounds.Right-2*Rad-1,bounds.Bottom-2*Rad-1,2*Rad,2*Rad));
 			// The clip must be cleared before the middle fills, or they would be cut to the bottom
 			// band.
 			g.ResetClip();
 				
 			g.FillRectangle(new SolidBrush(ControlColor),
-				new Rectangle(bounds.X,Rad,bounds.Width,bounds.Height-2*Rad));
+				new Rectangle(bounds.X,bounds.Y+Rad,bounds.Width,bounds.Height-2*Rad));
 			g.FillRectangle(new SolidBrush(ControlColor),
-				new Rectangle(Rad,bounds.Y,bounds.Width-2*Rad,bounds.Height));
-			g.DrawLine(new Pen(BorderColor),Rad,bounds.Y,bounds.Width-Rad,bounds.Y);
-			g.DrawLine(new Pen(BorderColor),Rad,bounds.Height-1,bounds.Width-Rad,bounds.Height-1);
-			g.DrawLine(new Pen(BorderColor),bounds.X,Rad,bounds.X,bounds.Height-Rad);
-			g.DrawLine(new Pen(BorderColor),bounds.Width-1,Rad,bounds.Width-1,bounds.Height-Rad);
+				new Rectangle(bounds.X+Rad,bounds.Y,bounds.Width-2*Rad,bounds.Height));
+			g.DrawLine(new Pen(BorderColor),bounds.X+Rad,bounds.Y,bounds.Right-Rad,bounds.Y);
+			g.DrawLine(new Pen(BorderColor),bounds.X+Rad,bounds.Bottom-1,bounds.Right-Rad,bounds.Bottom-1);
+			g.DrawLine(new Pen(BorderColor),bounds.X,bounds.Y+Rad,bounds.X,bounds.Bottom-Rad);
+			g.DrawLine(new Pen(BorderColor),bounds.Right-1,bounds.Y+Rad,bounds.Right-1,bounds.Bottom-Rad);
 		}
 
 	}
