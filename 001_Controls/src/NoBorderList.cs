@@ -156,8 +156,8 @@ namespace Controls
 			if(nd1 == null) return;
 			
 			int ind = treeView1.Nodes.IndexOf(nd1);
-			// The last node cannot move further down.
-			if(ind >= treeView1.Nodes.Count - 1) return;
+			// The last node cannot move further down, nor can a node outside the root collection.
+			if(ind < 0 || ind >= treeView1.Nodes.Count - 1) return;
 			treeView1.Nodes.Remove(nd1);
 			treeView1.Nodes.Insert(ind+1,nd1);
 			nd1.Checked = !nd1.Checked;

@@ -138,12 +138,13 @@ namespace Controls
 
             if (Tree.SelectedNode != null)
             {
-                e.Graphics.DrawString(Tree.SelectedNode.Text, Font, new SolidBrush(ForeColor), 0, 0);
+                using (SolidBrush brush = new SolidBrush(ForeColor))
+                    e.Graphics.DrawString(Tree.SelectedNode.Text, Font, brush, 0, 0);
             }
 
             // The arrow is 14 pixels wide and 10 high at 96 DPI, scaled with DPI. At 96 DPI and
             // Height 20 it spans y 0 to 10, x Width-20 to Width-6, with the tip at Width-13.
-            e.Graphics.FillPolygon(new SolidBrush(Color.Gray), new Point[]{
+            e.Graphics.FillPolygon(Brushes.Gray, new Point[]{
                 new Point(Width - (int)(20 * e.Graphics.DpiX / 96), (Height - (int)(10 * e.Graphics.DpiY / 96)) / 2 - (int)(5 * e.Graphics.DpiY / 96)),
                 new Point(Width - (int)(6 * e.Graphics.DpiX / 96), (Height - (int)(10 * e.Graphics.DpiY / 96)) / 2 - (int)(5 * e.Graphics.DpiY / 96)),
                 new Point(Width - (int)(13 * e.Graphics.DpiX / 96), (Height - (int)(10 * e.Graphics.DpiY / 96)) / 2 + (int)(5 * e.Graphics.DpiY / 96))});

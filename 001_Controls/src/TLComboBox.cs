@@ -165,8 +165,7 @@ namespace Controls
             set
             {
                 // A linear search with Equals. If nothing matches, i ends at Items.Count (for
-                // example 2 for items "a","b" and value "c"), that index throws, and the selection
-                // stays as it was while base.Text is still updated.
+                // example 2 for items "a","b" and value "c"), and the selection is cleared.
                 int i = 0;
                 foreach (Object v in noBorderCombo1.comboBox1.Items)
                 {
@@ -174,6 +173,8 @@ namespace Controls
                         break;
                     i++;
                 }
+                if (i == noBorderCombo1.comboBox1.Items.Count)
+                    i = -1;
                 try
                 {
                     // Assigning only when the index differs stops the loop through OnComboChanged.

@@ -60,7 +60,7 @@ namespace Controls
 				{
 					case ContentAlignment.TopCenter:
 						format.Alignment = StringAlignment.Center;
-						format.LineAlignment = StringAlignment.Center;
+						format.LineAlignment = StringAlignment.Near;
 						break;
 
 					case ContentAlignment.TopLeft:
@@ -70,7 +70,7 @@ namespace Controls
 
 					case ContentAlignment.TopRight:
 						format.Alignment = StringAlignment.Far;
-						format.LineAlignment = StringAlignment.Far;
+						format.LineAlignment = StringAlignment.Near;
 						break;
 				}
 			}

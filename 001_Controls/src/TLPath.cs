@@ -81,7 +81,8 @@ namespace Controls
             // Base layout first resets the width to Width - 2 * BORDER - 1, so this narrowing does
             // not build up over repeated resizes. For example, 507 - 20 - 1 = 486, less the width
             // of "...".
-            textBox1.Width -= (int)this.CreateGraphics().MeasureString("...", Font).Width;
+            using (Graphics g = this.CreateGraphics())
+                textBox1.Width -= (int)g.MeasureString("...", Font).Width;
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -89,7 +90,8 @@ namespace Controls
             base.OnPaint(e);
             // This local shadows the Width property within this method only.
             int Width=(int)e.Graphics.MeasureString("...",Font).Width+1;
-            e.Graphics.DrawString("...",Font,new SolidBrush(this.ForeColor),new Rectangle(textBox1.Right+1,textBox1.Top,Width,textBox1.Height));
+            using (SolidBrush brush = new SolidBrush(this.ForeColor))
+                e.Graphics.DrawString("...",Font,brush,new Rectangle(textBox1.Right+1,textBox1.Top,Width,textBox1.Height));
 
         }
 

@@ -51,12 +51,12 @@ namespace Controls
             // layout.
             for (int i = 0; i < Labels.Count; i++)
             {
-                e.Graphics.DrawLine(new Pen(Color.Black, 1), Labels[i].Right + 1, 0, Labels[i].Right + 1, Labels[i].Bottom);
+                e.Graphics.DrawLine(Pens.Black, Labels[i].Right + 1, 0, Labels[i].Right + 1, Labels[i].Bottom);
             }
             if (Labels.Count > 0)
             {
-                e.Graphics.DrawLine(new Pen(Color.Black, 1), 0, Labels[0].Bottom + 1, this.Width, Labels[0].Bottom + 1);
-                e.Graphics.DrawLine(new Pen(Color.Black, 1), Labels[0].Left - 1, 0, Labels[0].Left - 1, Labels[0].Bottom);
+                e.Graphics.DrawLine(Pens.Black, 0, Labels[0].Bottom + 1, this.Width, Labels[0].Bottom + 1);
+                e.Graphics.DrawLine(Pens.Black, Labels[0].Left - 1, 0, Labels[0].Left - 1, Labels[0].Bottom);
             }
 
         }
@@ -109,6 +109,7 @@ namespace Controls
                     this.Controls.Add(nb);
 
                 }
+                g.Dispose();
             }
         }
 

@@ -174,7 +174,7 @@ namespace Controls
                 textBox1.Font = value;
                 // The caption always uses the same family and size, in bold.
                 label1.Font = new Font(value.Name, value.Size, FontStyle.Bold);
-                this.Size = this.Size;
+                OnResize(EventArgs.Empty);
                 base.Font = value;
             }
         }
@@ -239,7 +239,8 @@ namespace Controls
             // Parent.BackColor fills the corners outside the rounding, so a parent must be set
             // when the control paints.
             Util.DrawRoundedBorders(e.Graphics, BORDER, new Rectangle(0, 0, this.Width, this.Height), Parent.BackColor, BackColor, BorderColor);
-            e.Graphics.DrawLine(new Pen(BorderColor), 0, label1.Bottom, this.Width, label1.Bottom);
+            using (Pen pen = new Pen(BorderColor))
+                e.Graphics.DrawLine(pen, 0, label1.Bottom, this.Width, label1.Bottom);
         }
 
         #endregion
