@@ -91,6 +91,12 @@ namespace Tests
             Assert.False(db.addApp(copy));
             Assert.Equal("Browser", db.apps["/usr/bin/browser"].GetName());
             Assert.True(db.GetCategory("Internet").apps["Browser"] is App);
+
+            // A file that cannot be read is kept beside the one the start writes over it.
+            string file = Path.Combine(dir, "db", "Apps.xml");
+            File.AppendAllText(file, "<app");
+            Start();
+            Assert.Contains("/usr/bin/browser", File.ReadAllText(file + ".bak"));
         }
 
         [Fact]

@@ -231,6 +231,8 @@ namespace ThrottleLibrary.Componentes.AppDB
             catch (Exception e)
             {
                 System.Diagnostics.Debug.WriteLine("" + e, "Exception");
+                // The next save writes over a file that could not be read: its apps are kept beside it.
+                if (File.Exists(path)) File.Copy(path, path + ".bak", true);
             }
         }
 
