@@ -214,15 +214,25 @@ namespace Tests
             Assert.Equal("Minesweeper", AppDB.GetInstance().apps[app.GetExec()].Title);
             Assert.Equal("Mines", Node(Node(tree.Nodes, "Puzzles").Nodes, "Mines").Text);
 
+            // A sub category whose root has no entry of its own: both tick, whole names apart.
+            App word = new App();
+            word.Name = "Word";
+            word.Exec = "/usr/bin/word";
+            word.Categories = "Office/Docs";
+            AppDB.GetInstance().addApp(word);
             tree.SelectedNode = Node(tree.Nodes, "Games");
             When(f => f is Editar_Nueva, f =>
             {
+                TreeNode office = Node(Get<TreeView>(f, "Categories").Nodes, "Office");
+                Node(office.Nodes, "Docs").Checked = true;
+                office.Checked = true;
                 Get<TextBox>(f, "nombre").Text = "Chess";
                 Get<TextBox>(f, "exec").Text = "/usr/games/chess";
                 Get<MenuItem>(f, "menuItem1").PerformClick();
             });
             Get<MenuItem>(config, "New").PerformClick();
             Assert.Equal("Chess", Node(Node(tree.Nodes, "Games").Nodes, "Chess").Text);
+            Assert.Equal("Games,Office/Docs,Office", AppDB.GetInstance().apps["/usr/games/chess"].Categories);
 
             tree.SelectedNode = Node(Node(tree.Nodes, "Puzzles").Nodes, "Mines");
             Answer("Yes");

@@ -173,8 +173,9 @@ namespace ThrottleLibrary
         {
           // This relies on the sort above keeping sub categories of one root next to each other.
           // For example, "Games/Cards" and "Games/Puzzle" share one "Games" node, and a plain
-          // "Games" entry sorted just before them is reused as that node.
-          if (parent == null || parent.Text != name.Substring(0, subcategory)) parent = Categories.Nodes.Add(name.Substring(0, subcategory));
+          // "Games" entry sorted just before them is reused as that node; a made root is tagged
+          // with its name, as a plain entry is.
+          if (parent == null || parent.Text != name.Substring(0, subcategory)) { parent = Categories.Nodes.Add(name.Substring(0, subcategory)); parent.Tag = parent.Text; }
           childs = parent.Nodes.Add(name.Substring(subcategory + 1));
           // The Tag holds the full "root/sub" path, which is what is written to the categories
           // list.
@@ -202,7 +203,8 @@ namespace ThrottleLibrary
 
     private void addCategory(string s)
     {
-      if (categorias.Text.IndexOf(s) < 0)
+      // Whole names only: "Games" is not in "Games/Cards".
+      if (("," + categorias.Text + ",").IndexOf("," + s + ",") < 0)
       {
         if (categorias.Text.Length > 0) categorias.Text += ",";
         categorias.Text += s;
