@@ -169,23 +169,29 @@ namespace Tests
         [Fact]
         public void NewDirectAccessWritesAWidgetForTheChosenApp()
         {
+            File.WriteAllText(Path.Combine(installation.StartMenu, "R&D.lnk"), "");
             SetupConfig form = OpenDefault();
             InManager(form, manager =>
             {
-                When(f => f is AppChooser, f =>
+                foreach (string name in new[] { "Notes", "R&D" })
                 {
-                    TreeView apps = Get<TreeView>(f, "Apps");
-                    apps.SelectedNode = apps.Nodes.Cast<TreeNode>().First(n => n.Text == "Notes");
-                    f.Close();
-                });
-                Get<MenuItem>(manager, "menuItem3").PerformClick();
-                Assert.NotNull(Row(manager, "Notes"));
+                    When(f => f is AppChooser, f =>
+                    {
+                        TreeView apps = Get<TreeView>(f, "Apps");
+                        apps.SelectedNode = apps.Nodes.Cast<TreeNode>().First(n => n.Text == name);
+                        f.Close();
+                    });
+                    Get<MenuItem>(manager, "menuItem3").PerformClick();
+                    Assert.NotNull(Row(manager, name));
+                }
             });
             XmlDocument widget = new XmlDocument();
             widget.Load(Path.Combine(widgets, "Notes", "widget.xml"));
             XmlElement icon = (XmlElement)widget.SelectSingleNode("/panel[@name='WidgetNotes']/icon");
             Assert.Equal(Path.Combine(installation.StartMenu, "Notes.lnk"), icon.GetAttribute("exec"));
             Assert.Equal("WidgetNotes:Set(MoveLock,true)", ((XmlElement)icon.SelectSingleNode("event[@type='MouseDown']/action")).GetAttribute("parameters"));
+            widget.Load(Path.Combine(widgets, "R&D", "widget.xml"));
+            Assert.Equal("WidgetR&D:Set(MoveLock,true)", ((XmlElement)widget.SelectSingleNode("//action")).GetAttribute("parameters"));
         }
 
         /// <summary>Picks a contact, then one of its numbers, in the contact chooser.</summary>
@@ -203,6 +209,8 @@ namespace Tests
         [Fact]
         public void NewContactWidgetWritesItsPictureAndRefusesAContactWithout()
         {
+            string pim = Path.Combine(installation.Temp, "pim.xml");
+            File.WriteAllText(pim, "<pim><contact id='9' firstname='Tom &amp; Jerry' mobile='555-0909' picture='" + Path.Combine(Harness.Bin, "ana.png") + "'/></pim>");
             SetupConfig form = OpenDefault();
             string refusal = null;
             InManager(form, manager =>
@@ -211,6 +219,9 @@ namespace Tests
                 Get<MenuItem>(manager, "menuItem4").PerformClick();
                 ChooseContact("Carla", "555");
                 Answer("OK", text => refusal = text);
+                Get<MenuItem>(manager, "menuItem4").PerformClick();
+                installation.SetEnv("PIM_STORE", pim);
+                ChooseContact("Tom", "555-0909");
                 Get<MenuItem>(manager, "menuItem4").PerformClick();
             });
             string folder = Path.Combine(widgets, "Contact-Ana Garcia-555-0102");
@@ -221,6 +232,8 @@ namespace Tests
             Assert.Equal("555-0102", ((XmlElement)widget.SelectSingleNode("//event[@type='Click']/action")).GetAttribute("parameters"));
             Assert.Equal("Contact picture is mandatory to create a widget...", refusal);
             Assert.Empty(Directory.GetDirectories(widgets, "Contact-Carla*"));
+            widget.Load(Path.Combine(widgets, "Contact-Tom & Jerry-555-0909", "widget.xml"));
+            Assert.Equal("Tom & Jerry", ((XmlElement)widget.SelectSingleNode("//icon")).GetAttribute("name"));
         }
     }
 }

@@ -82,7 +82,7 @@ namespace ThrottleLibrary.Conf
                     int x = 0;
                     Color color = Parent.BackColor;
                     Rectangle r = new Rectangle(0, Top - ListStart,Parent.Width,Height);
-                    g.FillRectangle(new SolidBrush(color), r);
+                    using (Brush back = new SolidBrush(color)) g.FillRectangle(back, r);
                     if (!scrolling)
                     {
                         if (Selected)
@@ -91,14 +91,14 @@ namespace ThrottleLibrary.Conf
                             g.DrawImage(WidgetManager._unchecked,x,Top - ListStart + ( Height - WidgetManager._unchecked.Height )/2);
                     }
                     x += WidgetManager._unchecked.Width + 10;
-                    g.DrawLine(new Pen(Color.Gray), 0, Top - ListStart, Parent.Width, Top - ListStart);
-                    g.DrawLine(new Pen(Color.Gray), 0, Bottom - ListStart, Parent.Width, Bottom - ListStart);
+                    g.DrawLine(Pens.Gray, 0, Top - ListStart, Parent.Width, Top - ListStart);
+                    g.DrawLine(Pens.Gray, 0, Bottom - ListStart, Parent.Width, Bottom - ListStart);
                     if ( image != null)
                     {
                         g.DrawImage(image, x, Top + 1 - Parent.ListStart);
                         x += image.Width;
                     }
-                    g.DrawString(text, Parent.Font,new SolidBrush(Parent.ForeColor),x,TextTop - ListStart);
+                    using (Brush fore = new SolidBrush(Parent.ForeColor)) g.DrawString(text, Parent.Font,fore,x,TextTop - ListStart);
                     if (!scrolling)
                     {
                         g.DrawImage(WidgetManager.delete,Parent.Width - WidgetManager.delete.Width,Top - ListStart + ( Height - WidgetManager.delete.Height)/2);
@@ -188,6 +188,7 @@ namespace ThrottleLibrary.Conf
                         y = item.Bottom;
                     }
                     e.Graphics.DrawImage(buffer, 0, 0);
+                    g.Dispose();
                 }catch(Exception){}
                 buffer.Dispose();
             }
@@ -395,6 +396,8 @@ namespace ThrottleLibrary.Conf
         /// </summary>
         private void WidgetManager_Load(object sender, EventArgs e)
         {
+            // The list owns the previews of the rows it drops.
+            foreach (Lista.Item item in lista.Items) if (item.image != null) item.image.Dispose();
             lista.Items.Clear();
             string[] files = Directory.GetDirectories(WidgetsPath);
             for(int i = 0; i < files.Length; i++)
@@ -473,7 +476,7 @@ namespace ThrottleLibrary.Conf
                 ich.SetAttribute("showtext", "true");
                 // InnerXml replaces any children of the icon with a MouseDown script that sets
                 // MoveLock on the panel.
-                ich.InnerXml = @"<event type=""MouseDown""><action execute="":Script"" parameters=""Widget" +  appC.Result.GetName() + @":Set(MoveLock,true)""/></event>";
+                ich.InnerXml = @"<event type=""MouseDown""><action execute="":Script"" parameters=""Widget" +  System.Security.SecurityElement.Escape(appC.Result.GetName()) + @":Set(MoveLock,true)""/></event>";
                 XmlElement panel = doc.CreateElement("panel");
                 panel.AppendChild(ich);
                 doc.AppendChild(panel);
@@ -591,10 +594,12 @@ namespace ThrottleLibrary.Conf
                     panel.SetAttribute("name", "Contact-" + nome);
                     doc.AppendChild(panel);
                     String xml = "";
-                    xml += @"<icon name=""" + contact.ToString() + @""" path=""#$THROTTLE#\Widgets\" + @"Contact-" + nome + @"\img.png"" showtext=""true"" height=""60"">";
-                    xml += @"<event type=""MouseDown""><action execute="":Script"" parameters=""Contact-" + nome + @":Set(MoveLock,true)"" /></event>";
+                    // Names and numbers go into attributes, so their markup characters are escaped.
+                    string name = System.Security.SecurityElement.Escape(contact.ToString()), escaped = System.Security.SecurityElement.Escape(nome);
+                    xml += @"<icon name=""" + name + @""" path=""#$THROTTLE#\Widgets\" + @"Contact-" + escaped + @"\img.png"" showtext=""true"" height=""60"">";
+                    xml += @"<event type=""MouseDown""><action execute="":Script"" parameters=""Contact-" + escaped + @":Set(MoveLock,true)"" /></event>";
                     // Tapping the icon calls the chosen number.
-                    xml += @"<event type=""Click""><action execute="":Call"" parameters=""" + key + @""" /></event>";
+                    xml += @"<event type=""Click""><action execute="":Call"" parameters=""" + System.Security.SecurityElement.Escape(key) + @""" /></event>";
                     xml += @"</icon>";
                     panel.InnerXml = xml;
                     doc.Save(WidgetsPath + "\\" + "Contact-" + nome + @"\widget.xml");
