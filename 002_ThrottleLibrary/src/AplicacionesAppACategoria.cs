@@ -183,9 +183,9 @@ namespace ThrottleLibrary
                         App app = ((App)obj);
                         TreeNode tn = Apps.Nodes.Add(app.GetName());
                         tn.Tag = app;
-                        // IndexOf is a substring test on the comma-separated string, so a name
-                        // contained in a longer category also counts.
-                        tn.Checked = app.Used && app.Categories.IndexOf(cat)>=0;
+                        // Commas on both sides match whole names only, so "Games" is not in
+                        // "Games/Cards".
+                        tn.Checked = app.Used && ("," + app.Categories + ",").IndexOf("," + cat + ",")>=0;
                         tn.ImageIndex = GetImage(app);
                         tn.SelectedImageIndex = tn.ImageIndex;
                     }
@@ -202,6 +202,7 @@ namespace ThrottleLibrary
             Editar_Nueva frmEditar = new Editar_Nueva(cat);
             frmEditar.Owner = this;
             frmEditar.ShowDialog();
+            frmEditar.Dispose();
         }
 
         private void Apps_AfterCheck(object sender, TreeViewEventArgs e){
@@ -212,7 +213,7 @@ namespace ThrottleLibrary
             if (e.Node.Checked)
             {
                 app.Used = true;
-                if (app.Categories.IndexOf(cat) < 0)
+                if (("," + app.Categories + ",").IndexOf("," + cat + ",") < 0)
                 {
                     // A comma is added only when the list is non-empty, so "all" plus "Games"
                     // gives "all,Games".
@@ -221,7 +222,7 @@ namespace ThrottleLibrary
             }
             else
             {
-                if (app.Categories.IndexOf(cat) >= 0)
+                if (("," + app.Categories + ",").IndexOf("," + cat + ",") >= 0)
                 {
                     String ncat = "";
                     // Rebuilds the list without cat and without "all". Removing "Games" from

@@ -210,7 +210,8 @@ namespace ThrottleLibrary
         {
             Editar_Nueva frmEditar = new Editar_Nueva(cat);
             frmEditar.Owner = this;
-            frmEditar.ShowDialog();            
+            frmEditar.ShowDialog();
+            frmEditar.Dispose();
         }
 
         private void menuItem1_Click(object sender, EventArgs e)

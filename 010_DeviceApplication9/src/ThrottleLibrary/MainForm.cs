@@ -100,9 +100,8 @@ namespace ThrottleLibrary
 			FileStream fs = new FileStream(conf,FileMode.Open);
 			XmlDocument doc = new XmlDocument();
 			doc.XmlResolver = null;
-			StreamReader sr = new StreamReader(fs);
-
-			doc.LoadXml(sr.ReadToEnd());
+			using (StreamReader sr = new StreamReader(fs))
+				doc.LoadXml(sr.ReadToEnd());
 			XmlDocument vars = new XmlDocument();
 			vars.XmlResolver = null;
 			// vars.xml is optional. A load failure is only logged, and startup runs with an empty
@@ -116,7 +115,6 @@ namespace ThrottleLibrary
 				Debug.WriteLine(""+e,"Exception");
 			}
 			this.startup(doc,vars);
-			sr.Close();
 			this.pubhandle = this.Handle;
 			// This must come after startup, which creates the pluginspool and tw that it receives.
 			this.wpw = new WindowProcWrapper(this,GetSkin(),this.pluginspool,this.tw);
@@ -227,6 +225,7 @@ namespace ThrottleLibrary
 		private void MainForm_Closed(object sender, System.EventArgs e)
 		{
 			this.tw.Close();
+			this.timer.Dispose();
 			this.Dispose();
             // A preview form closes alone, and only the standalone launcher ends the message loop.
             if (!this.preview) Application.Exit();
