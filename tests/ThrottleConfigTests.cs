@@ -129,20 +129,27 @@ namespace Tests
 
             string background = Path.Combine(installation.Temp, "back.png");
             new Bitmap(4, 4).Save(background);
-            When(f => f.Controls.OfType<Control>().Any(c => c is ComboBox) && Find(f, "Open") != null, f =>
+            void Browse(string button)
             {
-                f.Controls.OfType<ComboBox>().Last(c => c.GetType() == typeof(ComboBox)).Text = background;
-                // Mono's dialog makes thumbnails of the folder's pictures on a thread that waits on
-                // this one while it holds its lock, and Open stops that thread under the same lock.
-                // Holding the lock (pumping until it is free) lets Open pass it.
-                object creator = Get<object>(f.Controls.Cast<Control>().First(c => c.GetType().Name == "MWFFileView"), "thumbCreator");
-                object gate = creator == null ? new object() : Get<object>(creator, "lockobject");
-                while (!Monitor.TryEnter(gate)) Pump(10);
-                try { Find(f, "Open").PerformClick(); }
-                finally { Monitor.Exit(gate); }
-            });
-            Get<Button>(config, "button2").PerformClick();
+                When(f => f.Controls.OfType<Control>().Any(c => c is ComboBox) && Find(f, "Open") != null, f =>
+                {
+                    f.Controls.OfType<ComboBox>().Last(c => c.GetType() == typeof(ComboBox)).Text = background;
+                    // Mono's dialog makes thumbnails of the folder's pictures on a thread that waits on
+                    // this one while it holds its lock, and Open stops that thread under the same lock.
+                    // Holding the lock (pumping until it is free) lets Open pass it.
+                    object creator = Get<object>(f.Controls.Cast<Control>().First(c => c.GetType().Name == "MWFFileView"), "thumbCreator");
+                    object gate = creator == null ? new object() : Get<object>(creator, "lockobject");
+                    while (!Monitor.TryEnter(gate)) Pump(10);
+                    try { Find(f, button).PerformClick(); }
+                    finally { Monitor.Exit(gate); }
+                });
+                Get<Button>(config, "button2").PerformClick();
+            }
+            Browse("Open");
             Assert.Equal(background, Get<TextBox>(config, "bckgrOverride").Text);
+            Get<TextBox>(config, "bckgrOverride").Text = "/tmp/kept.png";
+            Browse("Cancel");
+            Assert.Equal("/tmp/kept.png", Get<TextBox>(config, "bckgrOverride").Text);
 
             Get<Button>(config, "ConfigMain").PerformClick();
             Assert.Contains(Application.OpenForms.Cast<Form>(), f => f is SetupConfig);
@@ -239,6 +246,11 @@ namespace Tests
             Get<MenuItem>(config, "DeleteApp").PerformClick();
             Assert.DoesNotContain(tree.Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>()), n => n.Text == "Mines");
             Assert.False(AppDB.GetInstance().apps.ContainsKey(app.GetExec()));
+
+            tree.SelectedNode = null;
+            typeof(ContextMenu).GetMethod("OnPopup", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(tree.ContextMenu, new object[] { EventArgs.Empty });
+            Assert.DoesNotContain(new[] { "New", "EditMI", "DeleteApp" }, item => Get<MenuItem>(config, item).Enabled);
         }
 
         [Fact]

@@ -5,7 +5,7 @@ namespace ThrottleConfig
 {
     internal static class Program
     {
-        [MTAThread]
+        [STAThread]
         private static void Main()
         {
             // Blocks here until the ThrottleConfig window closes, then the process exits.

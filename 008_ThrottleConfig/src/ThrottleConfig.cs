@@ -190,9 +190,10 @@ namespace ThrottleConfig
 			{
 				if (tn.Nodes.Count>0)
 				{
-					ret=SelectNode(tn.Nodes,tagvalue,null);
-					if (ret!=null)
+					TreeNode found=SelectNode(tn.Nodes,tagvalue,null);
+					if (found!=null)
 					{
+						ret=found;
 						break;
 					}
 				}
@@ -1061,7 +1062,14 @@ namespace ThrottleConfig
 				}
 				else 
 				{
-					bmp=new Bitmap(app.GetIconNoDef());
+					try
+					{
+						bmp=new Bitmap(app.GetIconNoDef());
+					}
+					catch (Exception ex)
+					{
+						return image;
+					}
 					// Only images taller than the list size are scaled down to the ImageList size.
 					// Smaller ones are added as they are.
 					if (bmp.Height>CategorieIcons.ImageSize.Height) 
@@ -1070,6 +1078,7 @@ namespace ThrottleConfig
 						Bitmap bitmap=new Bitmap(s.Width,CategorieIcons.ImageSize.Height);
 						Graphics g = Graphics.FromImage(bitmap);
 						g.DrawImage(bmp,new Rectangle(0,0, CategorieIcons.ImageSize.Width,CategorieIcons.ImageSize.Height) ,new Rectangle(0,0, bmp.Width,bmp.Height), GraphicsUnit.Pixel);
+						g.Dispose();
 						bmp.Dispose();
 						bmp=bitmap;
 					}
@@ -1233,6 +1242,9 @@ namespace ThrottleConfig
 		{
 			if (this.Categories.SelectedNode==null)
 			{
+				this.New.Enabled=false;
+				this.EditMI.Enabled=false;
+				this.DeleteApp.Enabled=false;
 				return;
 			}
 			if (this.Categories.SelectedNode.Tag is App)
@@ -1336,8 +1348,10 @@ namespace ThrottleConfig
 		{
 			OpenFileDialog f = new OpenFileDialog ();
 			f.Filter="*.jpg,*.png";
-			f.ShowDialog();
-			this.bckgrOverride.Text=f.FileName;
+			if (f.ShowDialog()==DialogResult.OK)
+			{
+				this.bckgrOverride.Text=f.FileName;
+			}
 		}
 
 		private void ThrottleConfig_KeyDown(object sender, KeyEventArgs e)
@@ -1366,10 +1380,10 @@ namespace ThrottleConfig
                 if (!cfginifBottom)
                 {
                     // Adds the gap between the screen bounds and the working area, so the plugin
-                    // height grows by exactly the hidden bottom bar. cfginifBottom makes sure the
+                    // height grows by at most the hidden bottom bar. cfginifBottom makes sure the
                     // gap is added only once; unchecking subtracts the same amount only if it was
                     // added. For example, bounds of 320 and a working area of 294 add 26.
-                    ValHeight.Value += Screen.PrimaryScreen.Bounds.Height-Screen.PrimaryScreen.WorkingArea.Height;
+                    ValHeight.Value = Math.Min(ValHeight.Maximum, ValHeight.Value + Screen.PrimaryScreen.Bounds.Height-Screen.PrimaryScreen.WorkingArea.Height);
                     cfginifBottom = true;
                 }
                 Tray.Checked=true;
@@ -1379,7 +1393,7 @@ namespace ThrottleConfig
             {
                 if (cfginifBottom)
                 {
-                    ValHeight.Value -= Screen.PrimaryScreen.Bounds.Height - Screen.PrimaryScreen.WorkingArea.Height;
+                    ValHeight.Value = Math.Max(ValHeight.Minimum, ValHeight.Value - (Screen.PrimaryScreen.Bounds.Height - Screen.PrimaryScreen.WorkingArea.Height));
                     cfginifBottom = false;
                 }
                 Tray.Enabled = true;
@@ -1437,7 +1451,12 @@ namespace ThrottleConfig
 		{
 			// Shows a blank 1x1 image first, so a setup with no preview.jpg does not keep showing
 			// the previous preview.
+			Image old=mainpreview.Image;
 			mainpreview.Image=new Bitmap(1,1);
+			if (old!=null)
+			{
+				old.Dispose();
+			}
 			try
 			{
 				mainpreview.Image=new Bitmap(new MemoryStream(File.ReadAllBytes(getMainSelectedFullPath()+"\\preview.jpg")));
@@ -1475,7 +1494,12 @@ namespace ThrottleConfig
 
 		private void TodaySetup_SelectedIndexChanged(object sender, ItemChangedEventArgs e)
 		{
+			Image old=todaypreview.Image;
 			todaypreview.Image=new Bitmap(1,1);
+			if (old!=null)
+			{
+				old.Dispose();
+			}
 			try
 			{
 				todaypreview.Image=new Bitmap(new MemoryStream(File.ReadAllBytes(getTodaySelectedFullPath()+"\\preview.jpg")));
