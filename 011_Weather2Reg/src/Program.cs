@@ -125,18 +125,17 @@ namespace Weather2Reg {
             // With no resolver, external DTDs or entities are not fetched while loading.
             doc.XmlResolver = null;
             try {
-                String url = "http://htc.accuweather.com/widget/htc/forecast-data_v3.asp?ac=YOUR_ACCESS_CODE&locCode="+initCity;
+                String url = "http://htc.accuweather.com/widget/htc/forecast-data_v3.asp?ac=YOUR_ACCESS_CODE&locCode="+Uri.EscapeDataString(initCity);
                 WebRequest request = WebRequest.Create(url);
-                WebResponse response = request.GetResponse();
-
-                Stream data = response.GetResponseStream();
-                StreamReader sr = new StreamReader(data);
-                string xml = sr.ReadToEnd();
+                string xml;
+                using (WebResponse response = request.GetResponse())
+                using (StreamReader sr = new StreamReader(response.GetResponseStream())) {
+                    xml = sr.ReadToEnd();
+                }
                 // The text is already decoded into a string, so only the declared encoding name
                 // must be one the parser accepts. Every "latin1" in the text is replaced, not just
                 // the one in the declaration.
                 xml = xml.Replace("latin1", "UTF-8");
-                sr.Close();
                 doc.LoadXml(xml);
 
                 // Both feeds write into the same GoogleWeather subkey. If
@@ -204,9 +203,11 @@ namespace Weather2Reg {
                             }
                             dayKey.SetValue(dailyWeather[key],val);
                         }                    
+                        dayKey.Close();
                         day++;
                     }                
                 } catch(Exception e) { }
+                clientKey.Close();
 
             } catch(Exception e) {
                 System.Windows.Forms.MessageBox.Show("" + e);
@@ -279,15 +280,13 @@ namespace Weather2Reg {
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             try {
-                String url = "http://www.google.com/ig/api?weather="+initCity+"&hl="+lang;
+                String url = "http://www.google.com/ig/api?weather="+Uri.EscapeDataString(initCity)+"&hl="+lang;
                 WebRequest request = WebRequest.Create(url);
-                WebResponse response = request.GetResponse();
-
-                Stream data = response.GetResponseStream();
-                StreamReader sr = new StreamReader(data);
-                string xml = sr.ReadToEnd();
-                sr.Close();
-                response.Close();
+                string xml;
+                using (WebResponse response = request.GetResponse())
+                using (StreamReader sr = new StreamReader(response.GetResponseStream())) {
+                    xml = sr.ReadToEnd();
+                }
                 doc.LoadXml(xml);
 
                 Microsoft.Win32.RegistryKey clientKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(
@@ -344,11 +343,13 @@ namespace Weather2Reg {
                             }
                             dayKey.SetValue(dailyWeather[key],val);
                         }                    
+                        dayKey.Close();
                         day++;
                     }                
                 } catch(Exception e) {
                     System.Windows.Forms.MessageBox.Show("" + e);
                 }
+                clientKey.Close();
 
             } catch(Exception e) {}
         }
