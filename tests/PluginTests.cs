@@ -130,6 +130,18 @@ namespace Tests
             Shot(calendar).Dispose();
             Touch(calendar, calendar.Width / 2, calendar.Height - 30);
             Assert.Matches(new Regex(@"^poutlook calendar -d\d{8} -vd\n$"), installation.Ran());
+
+            // August 2026 starts on a Saturday: its 31st lies in a sixth week row. A tap on the
+            // right margin opens nothing; one near the lower edge of the 31st's cell opens it.
+            string ran = installation.Ran();
+            calendar.GetType().GetField("currentDate", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(calendar, new DateTime(2026, 8, 15));
+            Shot(calendar).Dispose();
+            int last = (new DateTime(2026, 8, 31) - Get<DateTime>(calendar, "startDate")).Days;
+            int left = Get<int>(calendar, "marginx"), top = Get<int>(calendar, "marginy") + Get<int>(calendar, "extratop");
+            int cellWidth = (calendar.Width - 2 * left) / 7, rowHeight = (calendar.Height - top - Get<int>(calendar, "marginy")) / 7;
+            Touch(calendar, calendar.Width - 2, top + rowHeight * 2 + rowHeight / 2);
+            Touch(calendar, left + cellWidth * (last % 7) + cellWidth / 2, top + rowHeight * (last / 7 + 2) - 2);
+            Assert.Equal(ran + "poutlook calendar -d20260831 -vd\n", installation.Ran());
         }
 
         static object Action(Control row, string type)

@@ -73,9 +73,9 @@ namespace ThrottleCalPlugin
                     // shared collection.
                     lock (GetOL())
                     {
-                        // The range is 35 days, which matches the five date rows of seven cells
+                        // The range is 42 days, which matches the six date rows of seven cells
                         // drawn from the grid start.
-                        List<Appointment> appoints = GetDateRangeInfo(date, new DateTime(date.Ticks).AddDays(35));
+                        List<Appointment> appoints = GetDateRangeInfo(date, new DateTime(date.Ticks).AddDays(42));
                         foreach (Appointment app in appoints)
                         {
                             DateTime start = app.Start;
@@ -176,12 +176,15 @@ namespace ThrottleCalPlugin
         private int GetRelativeDayNumberForPoint(Point e)
         {
             // Integer division happens before the float assignment, so a 240-pixel width gives
-            // (240 - 20) / 7 = 31, not 31.43. The divisor of 6 rows counts the weekday header row.
+            // (240 - 20) / 7 = 31, not 31.43. The cells are the ones CalendarForDate draws: below
+            // the title, 7 rows counting the weekday header row.
             float w = (this.Width - marginx * 2 ) / 7;
-            float h = (this.Height - marginy * 2 ) / 6;
+            float h = (this.Height - marginy * 2 - extratop) / 7;
 
             int x = (int)(((e.X - marginx)) / w);
-            int y = (int)(((e.Y - marginy)) / h);
+            int y = (int)(((e.Y - marginy - extratop)) / h);
+            // The right margin holds no day.
+            if (x > 6) return -1;
 
             // Row 0 is the weekday header, so y - 1 makes the first date row start at 0. The
             // result is an offset from startDate, and it is negative for taps on the header.
@@ -204,7 +207,7 @@ namespace ThrottleCalPlugin
             int offset_day = GetRelativeDayNumberForPoint(new Point(e.X,e.Y));
             // The press and the release must land in the same cell. This stops a short slide
             // between two days from opening either of them.
-            if (offset_day >= 0 && offset_day <= 35 && offset_day == GetRelativeDayNumberForPoint(mousedown))
+            if (offset_day >= 0 && offset_day < 42 && offset_day == GetRelativeDayNumberForPoint(mousedown))
             {
                 Debug.WriteLine("EXEC: " + launch + " calendar -d" + startDate.AddDays(offset_day).ToString("yyyyMMdd") + " -vd");
                 // startDate is the first date shown in the grid, as set by the last paint, so the
@@ -359,7 +362,7 @@ namespace ThrottleCalPlugin
 
 
             float cls = width / 7 ; // Column Size
-            float rls = height / 6 ; // Row Size
+            float rls = height / 7 ; // Row Size
 
             String[] daynames = DateTimeFormatInfo.CurrentInfo.AbbreviatedDayNames;
             StringFormat sf = new StringFormat(StringFormatFlags.NoClip);
@@ -373,33 +376,33 @@ namespace ThrottleCalPlugin
             string ffamily = fontFamily.Name;
             fontFamily.Dispose();
 
-            g.DrawString(currentMonth + " - " + currentDate.Year, new Font(ffamily, 13, FontStyle.Bold), new SolidBrush(titleColor), new RectangleF(0, 0, (float)Screen.PrimaryScreen.WorkingArea.Width, (float)extratop), sf);
+            using (Font font = new Font(ffamily, 13, FontStyle.Bold))
+            using (SolidBrush brush = new SolidBrush(titleColor))
+                g.DrawString(currentMonth + " - " + currentDate.Year, font, brush, new RectangleF(0, 0, (float)Screen.PrimaryScreen.WorkingArea.Width, (float)extratop), sf);
             
             // Days
             sf.LineAlignment = StringAlignment.Center;
             
             for (int i = 0; i < 7; i++)
             {
-                int j = i;
-                // daynames starts at Sunday. With a Monday-first week each column reads the next
-                // name, and the last column wraps back to Sunday.
-                if (DateTimeFormatInfo.CurrentInfo.FirstDayOfWeek == DayOfWeek.Monday)
-                {
-                    j++;
-                    if (j > 6) j = 0;
-                }
-               
+                // daynames starts at Sunday, so each column reads the name as many days on as the
+                // culture's first day of week, wrapping back to Sunday.
+                int j = (i + (int)DateTimeFormatInfo.CurrentInfo.FirstDayOfWeek) % 7;
 
-                g.DrawString(""+daynames[j].ToUpper()[0], new Font(ffamily, 12, FontStyle.Bold), new SolidBrush(daysColor), new RectangleF(marginx + cls * i, marginy + extratop, cls, rls), sf);
+                using (Font font = new Font(ffamily, 12, FontStyle.Bold))
+                using (SolidBrush brush = new SolidBrush(daysColor))
+                    g.DrawString(""+daynames[j].ToUpper()[0], font, brush, new RectangleF(marginx + cls * i, marginy + extratop, cls, rls), sf);
             }
 
             for (int i = 1; i < 7; i++)
             {
                 int x = (int)(marginx + (i) * cls);
-                g.DrawLine(new Pen(this.lineColor), x, marginy + extratop, x, (int)(height) + marginy);
+                using (Pen pen = new Pen(this.lineColor))
+                    g.DrawLine(pen, x, marginy + extratop, x, (int)(height) + marginy);
             }
 
-            g.DrawLine(new Pen(this.lineColor), marginx, (int)(marginy + rls+extratop), width + marginx, (int)(marginy + rls+extratop));
+            using (Pen pen = new Pen(this.lineColor))
+                g.DrawLine(pen, marginx, (int)(marginy + rls+extratop), width + marginx, (int)(marginy + rls+extratop));
 
             // Set date to first visible date
             DateTime dt = new DateTime(currentDate.Year, currentDate.Month, 1, 0, 0, 0);
@@ -418,19 +421,20 @@ namespace ThrottleCalPlugin
                 apps = new Dictionary<long, DateTime>(); // Empty
             }
 
-            for (int i = 1; i < 6; i++)
+            for (int i = 1; i < 7; i++)
             {
                 for (int j = 0; j < 7; j++)
                 {
 
-                    g.DrawString("" + dt.Day,
-                        new Font(ffamily, dt.Month == currentDate.Month ? 10 : 9, dt.Month == currentDate.Month ? FontStyle.Bold : FontStyle.Regular),
-                        new SolidBrush(apps.ContainsKey(dt.ToFileTimeUtc()) ? appointmentColor : daysColor), new RectangleF(marginx + cls * j, marginy + rls * i + extratop, cls, rls), sf);
+                    using (Font font = new Font(ffamily, dt.Month == currentDate.Month ? 10 : 9, dt.Month == currentDate.Month ? FontStyle.Bold : FontStyle.Regular))
+                    using (SolidBrush brush = new SolidBrush(apps.ContainsKey(dt.ToFileTimeUtc()) ? appointmentColor : daysColor))
+                        g.DrawString("" + dt.Day, font, brush, new RectangleF(marginx + cls * j, marginy + rls * i + extratop, cls, rls), sf);
 
                     // Compares calendar dates only, ignoring the time of day.
                     if (dt.ToShortDateString() == DateTime.Now.ToShortDateString())
                     {
-                        g.DrawRectangle(new Pen(todayColor), new Rectangle((int)(marginx + cls * j), (int)(marginy + rls * i + extratop), (int)cls, (int)rls));
+                        using (Pen pen = new Pen(todayColor))
+                            g.DrawRectangle(pen, new Rectangle((int)(marginx + cls * j), (int)(marginy + rls * i + extratop), (int)cls, (int)rls));
                     }
                     dt = dt.AddDays(1);
 
@@ -438,6 +442,7 @@ namespace ThrottleCalPlugin
 
 
             }
+            sf.Dispose();
             return date;
         }
 
@@ -461,10 +466,12 @@ namespace ThrottleCalPlugin
                 backbuffer = new Bitmap(Width, Height);
             }
 
-            Graphics g = Graphics.FromImage(backbuffer);
-            PaintBackground(g);
-            // Saves the first visible date for tap handling and for checking loaded data.
-            startDate = CalendarForDate(g, currentDate);
+            using (Graphics g = Graphics.FromImage(backbuffer))
+            {
+                PaintBackground(g);
+                // Saves the first visible date for tap handling and for checking loaded data.
+                startDate = CalendarForDate(g, currentDate);
+            }
             e.Graphics.DrawImage(backbuffer,0,0);
 
         }
