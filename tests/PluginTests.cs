@@ -162,6 +162,9 @@ namespace Tests
         {
             MainForm form = Start("plugins");
             RowPlugin row = Pool(form).GetRow("Contact");
+            // A tap on a row that has not painted yet runs nothing.
+            using (Control fresh = (Control)Activator.CreateInstance(row.GetType()))
+                Touch(fresh, 200, 60);
             TapIcon(form, "Ana");
             Shot(row).Dispose();
             Assert.Equal("Ana", Get<Microsoft.WindowsMobile.PocketOutlook.Contact>(row, "contacto").FirstName);
@@ -189,6 +192,9 @@ namespace Tests
         {
             MainForm form = Start("contact3d");
             RowPlugin row = Pool(form).GetRow("Contact3D");
+            // Taps before a contact is loaded, on the photo and beside it, run nothing.
+            Touch(row, 20, row.Height / 2);
+            Touch(row, row.Width - 20, row.Height / 2);
             TapIcon(form, "Bruno");
             Shot(row).Dispose();
             Pump(500);

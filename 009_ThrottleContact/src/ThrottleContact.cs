@@ -14,8 +14,9 @@ namespace ThrottleContact
 {
     public partial class ThrottleContact : RowPlugin
     {
-        List<Tools.Action> Actions;
+        List<Tools.Action> Actions = new List<Tools.Action>();
         Contact contacto = null;
+        OutlookSession session = null;
         List<ContactProperty> Properties = new List<ContactProperty>();
         IntPtr handle;
         Tools.CONTACT_DRAWING_INFO cdi;
@@ -38,7 +39,6 @@ namespace ThrottleContact
                 new Thread(contacto.ShowDialog).Start();
             else
             {
-                // Actions stays null until the first paint, so a tap before then throws here.
                 foreach(Tools.Action a in Actions)
                     if (a.Contains(new Point(e.X, e.Y)))
                         a.Execute();
@@ -57,10 +57,12 @@ namespace ThrottleContact
         int Width = 0;
         /// <summary>
         /// Every contact is scanned in turn until the one whose ItemId matches contactId; if none
-        /// matches, the shown contact stays as it is.
+        /// matches, the shown contact stays as it is. The shown contact belongs to its session, so
+        /// that session is kept until another contact replaces it.
         /// </summary>
         void ThrottleContact_MessageReceived(Dictionary<string, string> arguments)
         {
+            Contact shown = contacto;
             OutlookSession o = new OutlookSession();
             foreach (Contact c in o.Contacts.Items)
             {
@@ -70,7 +72,13 @@ namespace ThrottleContact
                     break;
                 }
             }
-            o.Dispose();
+            if (contacto == shown)
+                o.Dispose();
+            else
+            {
+                if (session != null) session.Dispose();
+                session = o;
+            }
         }
         void Paint(Graphics g)
         {
@@ -79,15 +87,19 @@ namespace ThrottleContact
             Bitmap bmp = new Bitmap(Width, Height);
             try
             {
-                Graphics drawBuffer = Graphics.FromImage(bmp);
-
-                this.PaintBackground(drawBuffer);
-                // Keeps the actions from this paint so that taps check against the icon positions
-                // just drawn.
-                Actions = Tools.DrawContactInfo(cdi, drawBuffer, Width, Height, true, contacto);
+                using (Graphics drawBuffer = Graphics.FromImage(bmp))
+                {
+                    this.PaintBackground(drawBuffer);
+                    // Keeps the actions from this paint so that taps check against the icon positions
+                    // just drawn.
+                    Actions = Tools.DrawContactInfo(cdi, drawBuffer, Width, Height, true, contacto);
+                }
             }
-            catch (Exception)
+            catch (Exception er)
             {
+                // No icon of a paint that failed can be tapped.
+                Actions = new List<Tools.Action>();
+                Debug.WriteLine("Error in contacts: " + er);
             }
             g.DrawImage(bmp, 0, 0);
             bmp.Dispose();

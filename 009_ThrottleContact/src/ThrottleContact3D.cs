@@ -15,8 +15,9 @@ namespace ThrottleContact
 {
 	public class ThrottleContact3D : RowPlugin
 	{
-		private List<Tools.Action> Actions = null;
+		private List<Tools.Action> Actions = new List<Tools.Action>();
 		private Contact contacto = null;
+		private OutlookSession session = null;
 		private Device device;
 		private VertexBuffer vertices;
 		private VertexBuffer background;
@@ -59,8 +60,8 @@ namespace ThrottleContact
 		{
 			// The photo area starts 10 px from the left edge and is Height*0.8*3/4 wide. For
 			// example, Height 130 gives 78 px, so it covers x from 10 to 88. Taps there open the
-			// contact card and skip the action hit test.
-			if (e.X - 10 > 0 && e.X - 10 < (Height * 0.8 * 3.0 / 4.0))
+			// contact card, once one is loaded, and skip the action hit test.
+			if (contacto != null && e.X - 10 > 0 && e.X - 10 < (Height * 0.8 * 3.0 / 4.0))
 			{
 				// ShowDialog runs on its own thread, so the row keeps painting while the card is
 				// open.
@@ -86,10 +87,12 @@ namespace ThrottleContact
 
 		private void ThrottleContact_MessageReceived(Dictionary<string, string> arguments)
 		{
+			Contact shown = contacto;
 			OutlookSession os = new OutlookSession();
 			ContactCollection cc = os.Contacts.Items;
 			// This is a linear scan matching ItemId as a string. If no contact matches, nothing
-			// changes. An argument set without "contactId" throws here.
+			// changes. An argument set without "contactId" throws here. The shown contact belongs
+			// to its session, so that session is kept until another contact replaces it.
 			foreach (Contact c in cc)
 			{
 				if (arguments["contactId"] == c.ItemId.ToString())
@@ -98,7 +101,13 @@ namespace ThrottleContact
 					break;
 				}
 			}
-			os.Dispose();
+			if (contacto == shown)
+				os.Dispose();
+			else
+			{
+				if (session != null) session.Dispose();
+				session = os;
+			}
 			Debug.WriteLine("Correct!!!!" + arguments["contactId"]);
 		}
 
@@ -118,6 +127,7 @@ namespace ThrottleContact
 					Width = base.Width;
 					Height = base.Height;
 					Actions = Tools.DrawContactInfo(cdi, g, Width, Height, false, contacto);
+					g.Dispose();
 					// The render flag keeps a second GameThread from starting while one runs.
 					// GameThread clears it when it exits.
 					if (!render)
@@ -137,6 +147,7 @@ namespace ThrottleContact
 				}
 				else
 				{
+					g.Dispose();
 					g2.DrawImage(bm, 0, 0);
 				}
 			}
@@ -163,8 +174,10 @@ namespace ThrottleContact
 			{
 				try
 				{
-					contacto = c;
-					img = Tools.assertContactPicture(contacto, cdi.Path);
+					img = Tools.assertContactPicture(c, cdi.Path);
+                    // The new photo is made first: if that fails, the shown contact and its photos
+                    // stay as they are.
+                    Texture next = CreateOverlayTexture(device, img);
                     // Only one previous photo is kept. The one before it is released, and the
                     // current photo becomes oldphoto so it can turn away while the new one turns
                     // in.
@@ -174,7 +187,8 @@ namespace ThrottleContact
                     }
                     oldphoto = photo;
 
-                    photo = CreateOverlayTexture(device, img);
+                    photo = next;
+                    contacto = c;
                     img.Dispose();
 					// Forcing a repaint leads Paint to start the flip with the new textures.
 					Tools.UpdateWindow(handle);
@@ -448,6 +462,10 @@ namespace ThrottleContact
             {
                 components.Dispose();
             }
+            // The child form, the textures and the Direct3D objects are the row's own.
+            if (disposing)
+                foreach (IDisposable d in new IDisposable[] { f, t, oldphoto, photo, vertices, background, device, session })
+                    if (d != null) d.Dispose();
             base.Dispose(disposing);
         }
 

@@ -175,8 +175,10 @@ namespace ThrottleContact
                     else
                         srcRect = new Rectangle((img.Width - (int)(img.Height * prop)) / 2, 0, (int)(img.Height * prop), img.Height);
 
-                    g.FillRectangle(new SolidBrush(cdi.frameColor), new Rectangle(6, 6 + (Height - iFrameHeight) / 2, iFrameWidth + 8, iFrameHeight + 8));
-                    g.DrawLines(new Pen(cdi.frameShadow, 3), new Point[]{new Point(7,15+ (Height - iFrameHeight) / 2+ iFrameHeight),
+                    using (SolidBrush frame = new SolidBrush(cdi.frameColor))
+                        g.FillRectangle(frame, new Rectangle(6, 6 + (Height - iFrameHeight) / 2, iFrameWidth + 8, iFrameHeight + 8));
+                    using (Pen shadow = new Pen(cdi.frameShadow, 3))
+                        g.DrawLines(shadow, new Point[]{new Point(7,15+ (Height - iFrameHeight) / 2+ iFrameHeight),
                                                                         new Point(iFrameWidth+15, 15+ (Height - iFrameHeight) / 2+ iFrameHeight),
                                                                         new Point(iFrameWidth+15, 7+ (Height - iFrameHeight) / 2)});
                     
@@ -196,7 +198,9 @@ namespace ThrottleContact
                 FontFamily f = FontFamily.GenericSansSerif;
                 // Only the family name is needed to build the font.
                 string nombre = f.Name; f.Dispose();
-                g.DrawString("" + Guay, new Font(nombre, 12, FontStyle.Underline), new SolidBrush(cdi.frontColor), 10, 5);
+                using (Font font = new Font(nombre, 12, FontStyle.Underline))
+                using (SolidBrush front = new SolidBrush(cdi.frontColor))
+                    g.DrawString("" + Guay, font, front, 10, 5);
 
                 foreach (Action a in actions)
                     a.Paint(g);

@@ -103,7 +103,7 @@ namespace Microsoft.WindowsMobile.DirectX.Direct3D
         public Color Ambient { get; set; }
     }
 
-    public class Device
+    public class Device : IDisposable
     {
         private Transforms transform = new Transforms();
         private Lights lights = new Lights();
@@ -157,9 +157,13 @@ namespace Microsoft.WindowsMobile.DirectX.Direct3D
         public void DrawPrimitives(PrimitiveType primitiveType, int startVertex, int primitiveCount)
         {
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class VertexBuffer
+    public class VertexBuffer : IDisposable
     {
         private Array data;
 
@@ -174,6 +178,10 @@ namespace Microsoft.WindowsMobile.DirectX.Direct3D
         }
 
         public void Unlock()
+        {
+        }
+
+        public void Dispose()
         {
         }
     }
