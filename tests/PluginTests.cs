@@ -208,7 +208,15 @@ namespace Tests
             string flash = Path.Combine(setup, "flash");
             string message = null;
             MainForm form = null;
-            string output = NativeOutput.Capture(() => { form = Start("plugins", text => message = text); Pump(1000); });
+            string output = NativeOutput.Capture(() =>
+            {
+                // The row is painted before its movie is ready.
+                Answer("OK", text => message = text);
+                form = new MainForm(setup, "plugins");
+                Shot(Pool(form).GetRow("Flash")).Dispose();
+                form.Show();
+                Pump(1500);
+            });
             Assert.Contains("Calling 5550100", output);
             Assert.Equal("Hello from the movie", message);
             Assert.Equal("Hello from the movie", Registry.GetValue(Launcher + @"\Flash", "Message", null));
@@ -218,6 +226,10 @@ namespace Tests
             Assert.Equal("Written by the movie", File.ReadAllText(Path.Combine(flash, "note.txt")));
             Assert.False(File.Exists(Path.Combine(setup, "escape.txt")));
             Assert.Equal("hello from the movie\n", File.ReadAllText(Path.Combine(flash, "launched.txt")));
+            Assert.True(File.Exists(Path.Combine(flash, "background.jpg")), "slice saved at start");
+            // A command the plug-in does not know is passed over.
+            object command = Activator.CreateInstance(ax.GetType().Assembly.GetType("AxShockwaveFlashObjects._IShockwaveFlashEvents_FSCommandEvent"), "showmenu", "false");
+            row.GetType().GetMethod("ax_FSCommand", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(row, new[] { ax, command });
 
             string background = Path.Combine(installation.Temp, "new.png");
             new Bitmap(240, 600).Save(background);

@@ -82,7 +82,8 @@ namespace FlashPlugin
 
         public void initActiveX()
         {
-            while (ax == null)
+            bool created = (ax == null);
+            if (ax == null)
             {
                 try
                 {
@@ -106,11 +107,10 @@ namespace FlashPlugin
                     Debug.WriteLine("initAx " + err);
                     ax = null;
                     System.Windows.Forms.Application.DoEvents();
-                    System.Threading.Thread.Sleep(6000);
                 }
             }
             ChangeSize();
-            if (ax != null)
+            if (created && ax != null)
                 if (!flag)
                     if (arguments != null) Init(arguments);
         }
@@ -139,6 +139,8 @@ namespace FlashPlugin
             {
                 if (ax.Controls.Count > 0)
                 {
+                    ax.Controls[0].MouseUp -= new MouseEventHandler(ax_MouseUp);
+                    ax.Controls[0].MouseMove -= new MouseEventHandler(ax_MouseMove);
                     ax.Controls[0].MouseUp += new MouseEventHandler(ax_MouseUp);
                     ax.Controls[0].MouseMove += new MouseEventHandler(ax_MouseMove);
                 }
@@ -177,7 +179,9 @@ namespace FlashPlugin
             if ((arguments != null) && (arguments.ContainsKey("backgroundpath")) && (PrivateHeight > 0))
             {
                 Bitmap b = new Bitmap(maxwidth, PrivateHeight);
-                this.PaintBackground(Graphics.FromImage(b), new Point(-((Screen.PrimaryScreen.Bounds.Width - maxwidth) / 2), 0));
+                Graphics g = Graphics.FromImage(b);
+                this.PaintBackground(g, new Point(-((Screen.PrimaryScreen.Bounds.Width - maxwidth) / 2), 0));
+                g.Dispose();
                 Debug.WriteLine("Saving background to: " + arguments["backgroundpath"]);
                 b.Save(arguments["backgroundpath"], ImageFormat.Jpeg);
                 b.Dispose();
@@ -203,7 +207,8 @@ namespace FlashPlugin
 
             Debug.WriteLine("Flash Command!!" + e.command + " - " + e.args);
 
-            FSCommands comando = (FSCommands)Enum.Parse(typeof(FSCommands), e.command, true);
+            FSCommands comando;
+            if (!Enum.TryParse(e.command, true, out comando)) return;
             Debug.WriteLine("Wrapped Command!!" + comando);
             switch (comando)
             {
@@ -315,7 +320,6 @@ namespace FlashPlugin
         {
             Debug.WriteLine("Init " + arguments);
 
-            FlashThrottlePlugin_BackgroundChanged();
             initActiveX();
             if (!eventInited)
             {
@@ -324,6 +328,7 @@ namespace FlashPlugin
             }
             base.Init(arguments);
             this.arguments = arguments;
+            FlashThrottlePlugin_BackgroundChanged();
             if ((ax != null) && (!flag))
             {
                 flag = false;
