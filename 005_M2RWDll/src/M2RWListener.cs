@@ -61,8 +61,9 @@ namespace M2RWDll
                 System.Collections.Generic.Dictionary<String, MAPIdotnet.IMAPIFolder> folders =
                     new System.Collections.Generic.Dictionary<string, MAPIdotnet.IMAPIFolder>();
                 Microsoft.Win32.RegistryKey key =
-                    Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software", true).OpenSubKey("ThrottleLauncher", true).CreateSubKey("Messaging");
-                Microsoft.Win32.RegistryKey key2 = key.CreateSubKey(target);
+                    Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\ThrottleLauncher", true);
+                Microsoft.Win32.RegistryKey key2 = key.CreateSubKey(@"Messaging\" + target);
+                key.Close();
                 Object curr = key2.GetValue("Selected");
                 int selected = 1;
                 // "Selected" is 1-based; 0 is stored when the folder is empty.
@@ -164,9 +165,9 @@ namespace M2RWDll
                                     key2.SetValue("Subject", "");
                                     key2.SetValue("Body", "");
                                 }
-                                // Only released on the display path; Details and Reply still need
-                                // msg after the loop.
-                                if (msg != null) msg.Dispose();
+                                // Released on the display path; Read, like Details and Reply,
+                                // still needs msg after the loop.
+                                if (msg != null && !read) msg.Dispose();
                             }
                             // Marks the registry copy read before the flag is changed on the
                             // message itself.
@@ -184,6 +185,7 @@ namespace M2RWDll
                         store = null;
                     }
                 }
+                key2.Close();
                 // Runs only when the target store was found and it held a message.
                 if ((details || read) && msg != null)
                 {
@@ -196,7 +198,11 @@ namespace M2RWDll
                                 {
                                     mapi.DisplayMessage(msg.MessageID);
                                 }
+                                msg.Dispose();
                             }
+                            break;
+                        case Actions.Read:
+                            msg.Dispose();
                             break;
                         case Actions.Reply:
                             {

@@ -259,9 +259,10 @@ namespace MAPIdotnet
             get { return id.Element.InnerText; }
         }
 
-        // Nothing is held open.
+        // Releases the message, which can then no longer be read or changed.
         public void Dispose()
         {
+            id = null;
         }
     }
 
