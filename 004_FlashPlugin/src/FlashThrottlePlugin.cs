@@ -107,6 +107,7 @@ namespace FlashPlugin
                     Debug.WriteLine("initAx " + err);
                     ax = null;
                     System.Windows.Forms.Application.DoEvents();
+                    System.Threading.Thread.Sleep(6000);
                 }
             }
             ChangeSize();
