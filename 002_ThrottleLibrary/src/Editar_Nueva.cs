@@ -268,16 +268,16 @@ namespace ThrottleLibrary
     {
       ThrottleConfig.OpenFileDialog fd = new ThrottleConfig.OpenFileDialog();
       fd.Filter = "*.exe,*.lnk";
-      fd.ShowDialog();
-      exec.Text = fd.FileName;
+      if (fd.ShowDialog() == DialogResult.OK)
+        exec.Text = fd.FileName;
     }
 
     private void button1_Click_1(object sender, EventArgs e)
     {
       ThrottleConfig.OpenFileDialog fd = new ThrottleConfig.OpenFileDialog();
       fd.Filter = "*.ico,*.png";
-      fd.ShowDialog();
-      icono.Text = fd.FileName;
+      if (fd.ShowDialog() == DialogResult.OK)
+        icono.Text = fd.FileName;
     }
 
     private void menuItem4_Click(object sender, EventArgs e)

@@ -14,7 +14,7 @@ namespace ThrottleLauncher
 	static class Program
 	{
         
-		[MTAThread]
+		[STAThread]
         static void Main(string[] args)
 		{
 			string path = Path.GetDirectoryName (System.Reflection.Assembly.GetExecutingAssembly().Location);
