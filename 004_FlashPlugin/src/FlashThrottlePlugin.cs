@@ -83,7 +83,7 @@ namespace FlashPlugin
         public void initActiveX()
         {
             bool created = (ax == null);
-            if (ax == null)
+            if (created)
             {
                 try
                 {
