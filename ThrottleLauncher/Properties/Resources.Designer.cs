@@ -1,4 +1,4 @@
-namespace DeviceApplication9.Properties {
+namespace ThrottleLauncher.Properties {
     
     
     /// <summary>
@@ -28,7 +28,7 @@ namespace DeviceApplication9.Properties {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("DeviceApplication9.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("ThrottleLauncher.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
