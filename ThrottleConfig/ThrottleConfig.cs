@@ -1152,15 +1152,15 @@ namespace ThrottleConfig
         static void reloadPlugin()
         {
             RegHelper.setKey(@"HKEY_LOCAL_MACHINE\Software\Microsoft\Today\Items\ThrottleToday\enabled", 0);
-            // 0x1A is WM_SETTINGCHANGE, sent to every top-level window with the enabled value set
+            // WM_SETTINGCHANGE goes to every top-level window with the enabled value set
             // to 0 and then again with it set to 1, so the Today screen drops the plugin and loads
             // it again. The 500 ms sleep gives the first broadcast time to take effect before the
             // second one.
-            PlatformAPIs.SendMessage(PlatformAPIs.HWND_BROADCAST,0x1A, 0x0F2, 0);
+            PlatformAPIs.SendMessage(PlatformAPIs.HWND_BROADCAST,PlatformAPIs.WM_SETTINGCHANGE, 0x0F2, 0);
             PlatformAPIs.SetForegroundWindow(PlatformAPIs.GetDesktopWindow());
             System.Threading.Thread.Sleep(500);
             RegHelper.setKey(@"HKEY_LOCAL_MACHINE\Software\Microsoft\Today\Items\ThrottleToday\enabled", 1);
-            PlatformAPIs.SendMessage(PlatformAPIs.HWND_BROADCAST, 0x1A, 0x0F2, 0);
+            PlatformAPIs.SendMessage(PlatformAPIs.HWND_BROADCAST, PlatformAPIs.WM_SETTINGCHANGE, 0x0F2, 0);
         }
 
 		private void button4_Click(object sender, EventArgs e)

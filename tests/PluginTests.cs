@@ -12,6 +12,7 @@ using Microsoft.Win32;
 using ThrottleLauncher.PluginFrameWork;
 using ThrottleLibrary;
 using ThrottleLibrary.Componentes;
+using ThrottleLibrary.Util;
 using Xunit;
 using static Tests.Dialogs;
 
@@ -235,7 +236,7 @@ namespace Tests
             new Bitmap(240, 600).Save(background);
             Registry.SetValue(Launcher, "MainAppBackground", background);
             object wrapper = Get<object>(form, "wpw");
-            Message settingChange = Message.Create(form.Handle, 0x1A, IntPtr.Zero, IntPtr.Zero);
+            Message settingChange = Message.Create(form.Handle, PlatformAPIs.WM_SETTINGCHANGE, IntPtr.Zero, IntPtr.Zero);
             wrapper.GetType().GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wrapper, new object[] { settingChange });
             using (Image slice = Image.FromFile(Path.Combine(flash, "background.jpg")))
                 Assert.Equal(60, slice.Height);

@@ -15,8 +15,6 @@ namespace ThrottleLibrary.TodayPlugin
     /// </summary>
     public class WindowProcWrapper : NativeWindow
     {
-        private const int WM_SETTINGCHANGE = 0x1A;
-
         private Form form;
         private Skin skin;
         private PluginsPool pool;
@@ -33,7 +31,7 @@ namespace ThrottleLibrary.TodayPlugin
 
         protected override void WndProc(ref Message m)
         {
-            if (m.Msg == WM_SETTINGCHANGE)
+            if (m.Msg == PlatformAPIs.WM_SETTINGCHANGE)
             {
                 try
                 {

@@ -10,6 +10,7 @@ namespace ThrottleLibrary.Util
     public class PlatformAPIs
     {
         public const int SW_MINIMIZE = 6;
+        public const int WM_SETTINGCHANGE = 0x1A;
         public static readonly IntPtr HWND_BROADCAST = (IntPtr)0xFFFF;
 
         public struct RECT
