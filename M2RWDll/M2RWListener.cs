@@ -148,11 +148,11 @@ namespace M2RWDll
                                 key2.SetValue("Total", msgs.Length.ToString());
                                 if (msg != null)
                                 {
-                                    key2.SetValue("Sender", msg.Sender.Name as String);
-                                    key2.SetValue("Subject", msg.Subject as String);
+                                    key2.SetValue("Sender", msg.Sender.Name);
+                                    key2.SetValue("Subject", msg.Subject);
                                     if (msg.Body != null)
                                     {
-                                        key2.SetValue("Body", msg.Body as String);
+                                        key2.SetValue("Body", msg.Body);
                                     }
                                     else
                                     {

@@ -398,7 +398,7 @@ namespace ThrottleCalPlugin
             {
                 int x = (int)(marginx + (i) * cls);
                 using (Pen pen = new Pen(this.lineColor))
-                    g.DrawLine(pen, x, marginy + extratop, x, (int)(height) + marginy);
+                    g.DrawLine(pen, x, marginy + extratop, x, height + marginy);
             }
 
             using (Pen pen = new Pen(this.lineColor))

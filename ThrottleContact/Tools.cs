@@ -52,11 +52,11 @@ namespace ThrottleContact
                 {
                     case ActionAlignment.Left:
                       
-                        rect = new Rectangle(iFrameWidth+20, top, (int)img.Width, (int)img.Height);
+                        rect = new Rectangle(iFrameWidth+20, top, img.Width, img.Height);
                         break;
                     // Right-aligned icons sit 10 pixels in from the parent's right edge.
                     default:
-                        rect = new Rectangle(ParentWidth - (int)img.Width-10, top, (int)img.Width, (int)img.Height);
+                        rect = new Rectangle(ParentWidth - img.Width-10, top, img.Width, img.Height);
                         break;
                 }
                 // The image draws into a raw device context, which stays taken until ReleaseHdc is

@@ -73,7 +73,7 @@ namespace Tests
 
         static Color PixelAt(MainForm form, int x, int y)
         {
-            Point size = ((ThrottleWindowListener)form).GetSize();
+            Point size = form.GetSize();
             using (Bitmap shot = new Bitmap(size.X, size.Y))
             {
                 Window(form).Paint(new GraphicsWrapper(Graphics.FromImage(shot)));

@@ -267,7 +267,7 @@ namespace ThrottleLibrary.Conf
                 if ( t == 0) return;
                 if ( YInit != e.Y || t > 10)
                 {
-                    speed = (double)(YInit - e.Y)/(double)t ;
+                    speed = (double)(YInit - e.Y)/t ;
                     acumulativespeed = 0*speed + 0*acumulativespeed;
                     if ( Math.Sign(speed) != Math.Sign(acumulativespeed)) acumulativespeed = speed;
                     Refresh();
@@ -409,8 +409,7 @@ namespace ThrottleLibrary.Conf
                 {
                     image = new Bitmap(new MemoryStream(File.ReadAllBytes(imagemPath)));
                 }
-                string myStr1 = new FileInfo(file).Name;
-                Lista.Item item = new Lista.Item(myStr1, image);
+                Lista.Item item = new Lista.Item(new FileInfo(file).Name, image);
                 // Binds to the menuItem4_Click overload taking a Lista.Item, which deletes the
                 // widget.
                 item.DeleteClicked += menuItem4_Click;

@@ -333,11 +333,9 @@ namespace ThrottleLibrary.Componentes.AppDB
             // gives "Games/Cards".
             String ncat = cat.Equals("#")?"":cat.Length>0?cat+"/"+di.Name:di.Name;
             bool changed=false;
-            FileSystemInfo fsi;
             foreach (FileSystemInfo fi in di.GetFileSystemInfos("*.lnk"))
             {
-                fsi = (FileSystemInfo)fi;
-                Componentes.AppDB.App app = App.CreateNewApp(fsi, ncat);
+                Componentes.AppDB.App app = App.CreateNewApp(fi, ncat);
                 app.Used = true;
                 app.Imported = true;
                 changed |= AppDB.GetInstance().addApp(app);
