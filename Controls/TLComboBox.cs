@@ -95,7 +95,7 @@ namespace Controls
         }
         /// <summary>
         /// The inherited constructor runs before noBorderCombo1 is created, hence the null check.
-        /// The height is the caption row, 5 pixels, then the combo.
+        /// The height is the caption row, 4 pixels, then the combo.
         /// </summary>
         protected override void EnsureHeight()
         {
