@@ -94,11 +94,11 @@ namespace Controls
         #endregion
 
         /// <summary>
-        /// prevheight is the closed (header) height. flag marks a selection that the code makes
-        /// itself when it moves to a first child.
+        /// prevheight is the closed (header) height. selectingFirstChild marks a selection that the
+        /// code makes itself when it moves to a first child.
         /// </summary>
         private int prevheight=0;
-        private bool flag=false;
+        private bool selectingFirstChild=false;
         public TLCatComboBox()
         {
             InitializeComponent();
@@ -175,10 +175,10 @@ namespace Controls
         private void Tree_AfterSelect(object sender, TreeViewEventArgs e)
         {
             // Only a leaf closes the list. When the leaf was reached through the code's own jump,
-            // flag holds the list open and no extra Changed is raised.
+            // selectingFirstChild holds the list open and no extra Changed is raised.
             if (Tree.SelectedNode.Nodes.Count == 0)
             {
-                if (!flag)
+                if (!selectingFirstChild)
                 {
                     Tree.Visible = false;
                     this.Height = prevheight;
@@ -189,11 +189,11 @@ namespace Controls
                         _event(this,null);
                     }
                 }
-                flag = false;
+                selectingFirstChild = false;
             }
             else
             {
-                flag = true;
+                selectingFirstChild = true;
                 // Only root nodes are collapsed.
                 foreach (TreeNode node in Tree.Nodes)
                 {
@@ -203,8 +203,8 @@ namespace Controls
                     }
                 }
                 // This selection runs AfterSelect again, going down first children until it
-                // reaches a leaf. That leaf does not close the list because flag is set, and
-                // Changed is raised once, below.
+                // reaches a leaf. That leaf does not close the list because selectingFirstChild is
+                // set, and Changed is raised once, below.
                 Tree.SelectedNode = Tree.SelectedNode.Nodes[0];
                 Refresh();
                 if(_event!=null)

@@ -148,11 +148,11 @@ namespace Controls
 			noBorderList1.treeView1.AfterCheck +=new TreeViewEventHandler(OnAfterCheck);
 		}
 
-		protected override void OnResize(EventArgs e2)
+		protected override void OnResize(EventArgs e)
 		{
 			try
 			{
-				base.OnResize(e2);
+				base.OnResize(e);
 				if(noBorderList1 !=null)
 				{
 					noBorderList1.Top = label1.Bottom+1;

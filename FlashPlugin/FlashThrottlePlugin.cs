@@ -53,7 +53,7 @@ namespace FlashPlugin
         IntPtr handle = IntPtr.Zero;
 
         string flashPath = "";
-        bool flag = false;
+        bool movieLoaded = false;
         Dictionary<string, string> arguments = null;
         bool eventInited = false;
 
@@ -112,7 +112,7 @@ namespace FlashPlugin
             }
             ChangeSize();
             if (created && ax != null)
-                if (!flag)
+                if (!movieLoaded)
                     if (arguments != null) Init(arguments);
         }
 
@@ -197,13 +197,13 @@ namespace FlashPlugin
 
         private void ax_FSCommand(object sender, AxShockwaveFlashObjects._IShockwaveFlashEvents_FSCommandEvent e)
         {
-            int numParams = e.args.IndexOf(",");
+            int commaIndex = e.args.IndexOf(",");
             string firstParam = e.args;
             string secondParam = "";
-            if (numParams >= 0)
+            if (commaIndex >= 0)
             {
-                firstParam = e.args.Substring(0, numParams);
-                secondParam = e.args.Substring(numParams + 1);
+                firstParam = e.args.Substring(0, commaIndex);
+                secondParam = e.args.Substring(commaIndex + 1);
             }
 
             Debug.WriteLine("Flash Command!!" + e.command + " - " + e.args);
@@ -312,7 +312,7 @@ namespace FlashPlugin
 
             if (e.newState == 4)
             {
-                flag = true;
+                movieLoaded = true;
                 ax.Play();
             }
         }
@@ -330,9 +330,9 @@ namespace FlashPlugin
             base.Init(arguments);
             this.arguments = arguments;
             FlashThrottlePlugin_BackgroundChanged();
-            if ((ax != null) && (!flag))
+            if ((ax != null) && (!movieLoaded))
             {
-                flag = false;
+                movieLoaded = false;
 
                 if (arguments.ContainsKey("flashvars"))
                 {

@@ -147,30 +147,30 @@ namespace ThrottleCalPlugin
         /// </summary>
         public DateInfo GetDateInfo(DateTime date)
         {
-            DateInfo config = null;
+            DateInfo dateInfo = null;
             
             foreach (DateInfo c in DateInfoStack)
             {
                 if (c.Date == date)
                 {
-                    config = c;
+                    dateInfo = c;
                     break;
                 }
             }
 
-            if (config == null)
+            if (dateInfo == null)
             {
-                config = new DateInfo(date);
-                config.Loaded += new DateInfo.LoadingEnded(di_Loaded);
-                config.Load();
-                DateInfoStack.Add(config);
+                dateInfo = new DateInfo(date);
+                dateInfo.Loaded += new DateInfo.LoadingEnded(di_Loaded);
+                dateInfo.Load();
+                DateInfoStack.Add(dateInfo);
             }
             else
             {
-                config.Update();
+                dateInfo.Update();
             }
 
-            return config;
+            return dateInfo;
         }
 
         private int GetRelativeDayNumberForPoint(Point e)
@@ -406,8 +406,8 @@ namespace ThrottleCalPlugin
 
             // Set date to first visible date
             DateTime dt = new DateTime(currentDate.Year, currentDate.Month, 1, 0, 0, 0);
-            int num = 0;
-            while (num++ < 10 && dt.DayOfWeek != DateTimeFormatInfo.CurrentInfo.FirstDayOfWeek)
+            int steps = 0;
+            while (steps++ < 10 && dt.DayOfWeek != DateTimeFormatInfo.CurrentInfo.FirstDayOfWeek)
             {
                 dt = dt.AddDays(-1);
             }

@@ -70,11 +70,11 @@ namespace ThrottleContact
 			}
 
 			// Every action whose area contains the point runs, not just the first match.
-			foreach (Tools.Action all in Actions)
+			foreach (Tools.Action a in Actions)
 			{
-				if (all.Contains(new Point(e.X, e.Y)))
+				if (a.Contains(new Point(e.X, e.Y)))
 				{
-					all.Execute();
+					a.Execute();
 				}
 			}
 		}

@@ -131,16 +131,16 @@ namespace ThrottleLibrary
 			this.pluginspool = new PluginsPool(doc,this.pubhandle,this.config);
 			this.tw = new ThrottleWindow(this,doc.DocumentElement,this.config,1,this.pluginspool);
             
-            Object obj = RegHelper.readKey(@"HKEY_LOCAL_MACHINE\Software\ThrottleLauncher\MainAppBackground");
+            Object backgroundPath = RegHelper.readKey(@"HKEY_LOCAL_MACHINE\Software\ThrottleLauncher\MainAppBackground");
             // A missing or empty registry value keeps the skin's own background.
-            if(!(obj==null || obj.ToString().Length <= 0))
+            if(!(backgroundPath==null || backgroundPath.ToString().Length <= 0))
             {
                 Image im = this.GetSkin().backgroundImage;
                 try
                 {
                     // The old image is disposed only after the new bitmap loads, so a bad path
                     // leaves the skin unchanged.
-                    this.GetSkin().backgroundImage = new Bitmap(obj.ToString());
+                    this.GetSkin().backgroundImage = new Bitmap(backgroundPath.ToString());
                     im.Dispose();
                 }
                 catch (System.Exception exc)

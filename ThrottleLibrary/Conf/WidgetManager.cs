@@ -410,9 +410,9 @@ namespace ThrottleLibrary.Conf
                     image = new Bitmap(new MemoryStream(File.ReadAllBytes(imagemPath)));
                 }
                 Lista.Item item = new Lista.Item(new FileInfo(file).Name, image);
-                // Binds to the menuItem4_Click overload taking a Lista.Item, which deletes the
+                // Binds to the Lista_Delete handler taking a Lista.Item, which deletes the
                 // widget.
-                item.DeleteClicked += menuItem4_Click;
+                item.DeleteClicked += Lista_Delete;
                 item.ConfigClicked += Lista_Configure;
                 lista.Items.Add(item);
             }
@@ -486,7 +486,7 @@ namespace ThrottleLibrary.Conf
             }
         }
 
-        private void menuItem4_Click(Lista.Item sender)
+        private void Lista_Delete(Lista.Item sender)
         {
             if (sender != null)
             {
