@@ -85,7 +85,7 @@ namespace ThrottleConfig
 		private System.Windows.Forms.Panel AdvancedPanel;
 		private System.Windows.Forms.Button Advanced;
 
-		public void Popup() 
+		public void LoadBackground() 
 		{
             background = Resources.myport5456;
 		}
@@ -110,7 +110,7 @@ namespace ThrottleConfig
 
 			// Loads the background on a worker thread while the popup is on screen. The Load
 			// handler closes the popup once setup reading has finished.
-			System.Threading.Thread t=new System.Threading.Thread(new System.Threading.ThreadStart(this.Popup));
+			System.Threading.Thread t=new System.Threading.Thread(new System.Threading.ThreadStart(this.LoadBackground));
 
 			t.Start();
 
